@@ -1,0 +1,11 @@
+namespace Cubicity
+{
+    public enum ObjectsCollideStates
+    {
+        NoCollision,
+        DontMoveRight,
+        DontMoveLeft,
+        DontMoveUp,
+        DontMoveDown
+    }
+}

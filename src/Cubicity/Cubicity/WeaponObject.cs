@@ -1,0 +1,6 @@
+namespace Cubicity
+{
+    internal class WeaponObject : GameObject
+    {
+    }
+}

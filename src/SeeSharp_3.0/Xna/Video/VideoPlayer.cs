@@ -1,0 +1,9 @@
+namespace SeeSharp.Xna.Video
+{
+    public enum VideoState
+    {
+        Playing,
+        Paused,
+        Stopped
+    }
+}
