@@ -126,7 +126,7 @@ namespace DrateDex
 
         public void Draw(Texture2D texture, float x, float y, Color color, OriginStates originState, float rotation, float scale, float layer)
         {
-            if (originState == OriginStates.TopLeft)
+            if (originState == OriginStates.LeftCorner)
                 SprteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(0, 0), scale, SpriteEffects.None, layer);
             else
                 SprteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(texture.Width / 2, texture.Height / 2), scale, SpriteEffects.None, layer);

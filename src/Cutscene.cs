@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -136,7 +135,7 @@ namespace Cubicity
             finishTime += timeDelta;
             if (controller.ButtonPressedFrame(Buttons.Start) || controller.ButtonPressedFrame(Buttons.A) || controller.ButtonPressedFrame(Buttons.B) || AKeyboard.KeyPressedFrame(Keys.Escape) || finishTime >= goToGameTime)
             {
-                if (BaseGame.fade.CurrentState == Fade.FadeStates.None)
+                if (BaseGame.fade.CurrentState == Fade.FadeStates.In && BaseGame.fade.Ended())
                 {
                     BaseGame.fade.CurrentState = Fade.FadeStates.Out;
                     speakingAnimation.Active = false;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SeeSharp.Xna.Video;
+using VideoPlayer = SeeSharp.Xna.Video.VideoPlayer;
 using Microsoft.Xna.Framework.Media;
 using DrateDex;
 
@@ -77,7 +78,7 @@ namespace Cubicity
                 videoPlayer.Update(timeDelta, vidFrame);
                 if (vidFrame > 250)
                 {
-                    if (BaseGame.fade.CurrentState == Fade.FadeStates.Nothing)
+                    if (BaseGame.fade.CurrentState == Fade.FadeStates.In && BaseGame.fade.Ended())
                         BaseGame.fade.CurrentState = Fade.FadeStates.Out;
                 }
 

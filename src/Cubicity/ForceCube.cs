@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using DrateDex.MathHelper;
 using FarseerPhysics.Factories;
 
 namespace Cubicity

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using DrateDex.MathHelper;
 using DrateDex;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics;
@@ -328,7 +327,7 @@ namespace Cubicity
             {
                 if (magnetPullingMe != null)
                 {
-                    if (magnetPullingMe.CurrentState != MagnetElectric.State.Ignoring)
+                    if (magnetPullingMe.CurrentState != MagnetElectric.State.Nothing)
                         CurrentState = PastState;
                     else
                         CurrentState = States.Physician;
@@ -451,7 +450,7 @@ namespace Cubicity
 
 
 
-            if (currentState != States.InPortal && magnetPullingMe !=null && magnetPullingMe.CurrentState == MagnetElectric.State.Ignoring &&
+            if (currentState != States.InPortal && magnetPullingMe !=null && magnetPullingMe.CurrentState == MagnetElectric.State.Nothing &&
                 currentState != States.WithPlayer && currentState != States.WithMagnet)
                 physicsBody.CollisionCategories = Category.All;
 

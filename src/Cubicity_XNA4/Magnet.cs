@@ -9,8 +9,6 @@ using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
-using FarseerPhysics.DebugViews;
 using FarseerPhysics.Factories;
 
 using DrateDex;

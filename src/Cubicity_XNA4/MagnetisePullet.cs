@@ -76,7 +76,7 @@ namespace Cubicity
                 {
                     if (fixtureB.Body.UserData.GetType().BaseType == typeof(GameObject) || fixtureB.Body.UserData.GetType().BaseType == typeof(Cube))
                     {
-                        if (((GameObject)fixtureB.Body.UserData).CurrentState == GameObject.States.OnFloor || ((GameObject)fixtureB.Body.UserData).CurrentState == GameObject.States.OnPlane)
+                        if (((GameObject)fixtureB.Body.UserData).CurrentState == GameObject.States.Physician || ((GameObject)fixtureB.Body.UserData).CurrentState == GameObject.States.OnPlane)
                         {
                             GameObject hittedGameObject = (GameObject)fixtureB.Body.UserData;
                             hittedGameObject.IsMagnet = !hittedGameObject.IsMagnet;

@@ -14,8 +14,6 @@ using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
-using FarseerPhysics.DebugViews;
 using FarseerPhysics.Factories;
 
 using DrateDex;

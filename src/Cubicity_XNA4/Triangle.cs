@@ -8,8 +8,6 @@ using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
-using FarseerPhysics.DebugViews;
 using FarseerPhysics.Factories;
 
 using DrateDex;

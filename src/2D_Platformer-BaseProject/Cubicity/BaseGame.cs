@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework.Storage;
 using DrateDex;
 using System.IO;
 using SeeSharp.Xna.Video;
-using DirectShowLib;
+using VideoPlayer = SeeSharp.Xna.Video.VideoPlayer;
 #endregion
 
 namespace Cubicity
@@ -28,6 +28,8 @@ namespace Cubicity
 
         static public float widthScale;
         static public float heightScale;
+        // Every screen draws on the 1920 x 1080 layout that spriteScale scales to the window.
+        public const int WindowWidth = 1920;
         public static int achievedLevel = 0;
         public static int levelsPerWorld = 12;
 
@@ -314,7 +316,7 @@ namespace Cubicity
             spriteScale = Matrix.CreateScale(widthScale, heightScale, 1);
         }
 
-        protected override void OnExiting(Object sender, EventArgs args)
+        protected override void OnExiting(Object sender, ExitingEventArgs args)
         {
             MediaPlayer.Stop();
             

@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -1015,7 +1014,7 @@ namespace Cubicity
                 if (end.CollisionWith(objectsManager.EndCube) &&
                     (objectsManager.EndCube.CurrentState == GameObject.States.FollowingCompoundObject ||
                     objectsManager.EndCube.CurrentState == GameObject.States.MovingToMagnet ||
-                    objectsManager.EndCube.CurrentState == GameObject.States.NotMoving ||
+                    objectsManager.EndCube.CurrentState == GameObject.States.Physician ||
                     objectsManager.EndCube.CurrentTextureType == GameObject.TexturesTypes.Wood ||
                     objectsManager.EndCube.CurrentState == GameObject.States.WithMagnet))
                     if (objectsManager.EndCube.physicsBody.GetLinearVelocityFromWorldPoint(objectsManager.EndCube.physicsBody.Position).Length() <= 0.1f && pastEndCubeRot == objectsManager.EndCube.physicsBody.Rotation)

@@ -2626,7 +2626,7 @@ namespace Cubicity
 
                 // If the bomb didn't exploded
                 // And the bomb is not moving and not being dragged by the player then explode!
-                if (!bomb.Exploded && bomb.CurrentState == GameObject.States.CurrentPosition
+                if (!bomb.Exploded && bomb.CurrentState == GameObject.States.Physician
                     && !bomb.JustLefted)
                 {
                     // Explode the bomb.

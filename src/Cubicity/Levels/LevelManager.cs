@@ -163,9 +163,9 @@ namespace Cubicity
                 end.position = new Vector2(1650, 752);
                 objectsManager.AddEndCube(new Vector2(150, 500));
                 planeManager.AddPlane(new Vector2(1400, 500));
-                objectsManager.AddCube(new Vector2(600, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(600, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(600, 550), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(600, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(600, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(600, 550), GameObject.TexturesTypes.Usual);
                 objectsManager.AddCube(new Vector2(800, 450));
                 objectsManager.AddCube(new Vector2(800, 449));
                 objectsManager.AddCube(new Vector2(800, 549));
@@ -175,12 +175,12 @@ namespace Cubicity
             }
             if (currentLevel == 7)
             {
-                objectsManager.AddCube(new Vector2(175, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(175, 550), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(175, 650), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 750), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 650), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 550), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(175, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(175, 550), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(175, 650), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 750), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 650), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 550), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(850, 550));
                 doorManager.AddDoor(new Vector2(700, 430),new Vector2(200,890), world);
                 doorManager.AddDoor(new Vector2(1300, 600), new Vector2(1000, 890), world);
@@ -190,35 +190,35 @@ namespace Cubicity
             {
                 end.position = new Vector2(1650, 752);
                 objectsManager.AddEndCube(new Vector2(150, 300));
-                objectsManager.AddCube(new Vector2(1350, 150), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1350, 200), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1350, 250), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1250, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1250, 150), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1250, 250), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1150, 350), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1350, 150), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1350, 200), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1350, 250), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1250, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1250, 150), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1250, 250), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1150, 350), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddResettingObstacle(310, 800, 800, 1100);
             }
             if (currentLevel == 9)
             {
                 end.position = new Vector2(1650, 752);
                 objectsManager.AddEndCube(new Vector2(1300, 300));
-                objectsManager.AddCube(new Vector2(200, 150), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 200), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 250), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 150), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 250), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 350), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 150), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 200), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 250), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 150), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 250), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 350), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddResettingObstacle(310, 800, 800, 1100);
                 levelBuilder.AddObstacleVertically(1450, -25, 120);
             }
             if (currentLevel == 10)
             {
-                objectsManager.AddCube(new Vector2(300, 549), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(400, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(300, 300), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(300, 549), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(400, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(300, 300), GameObject.TexturesTypes.Usual);
                 objectsManager.AddTriangle(new Vector2(1700, 740));
                 objectsManager.AddEndCubeWood(new Vector2(600, 750));
                 end.position = new Vector2(800, 752);
@@ -226,8 +226,8 @@ namespace Cubicity
             }
             if (currentLevel == 11)
             {
-                objectsManager.AddCube(new Vector2(140, 300), Objects.GameObject.TexturesTypes.Usual, .1f, 1);
-                objectsManager.AddCube(new Vector2(140, 400), Objects.GameObject.TexturesTypes.Usual, .1f, 1);
+                objectsManager.AddCube(new Vector2(140, 300), GameObject.TexturesTypes.Usual, .1f, 1);
+                objectsManager.AddCube(new Vector2(140, 400), GameObject.TexturesTypes.Usual, .1f, 1);
                 objectsManager.AddEndCube(new Vector2(1100, 200), 1);
                 objectsManager.AddForceCube(new Vector2(550,500),445,8);
                 levelBuilder.AddObstacle(650, 740, 1080);
@@ -242,7 +242,7 @@ namespace Cubicity
             }
             if (currentLevel == 13)
             {
-                portalsManager.ActivatePortalOne(new Vector2(1840, 250), Portal.PortalDirection.Left,0);
+                portalsManager.ActivatePortalOne(new Vector2(1840, 250), PortalDirection.Left,0);
                 objectsManager.AddEndCube(new Vector2(1400, 600));
                 levelBuilder.AddObstacleVertically(600, 0, 1000);
                 end.position = new Vector2(1500, 752);
@@ -250,10 +250,10 @@ namespace Cubicity
             if (currentLevel == 14)
             {
                 objectsManager.AddEndCube(new Vector2(850, 600));
-                objectsManager.AddCube(new Vector2(1750, 600), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1750, 600), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddObstacleVertically(500, 0, 1100);
                 levelBuilder.AddObstacleVertically(730, 0, 1100);
-                portalsManager.ActivatePortalOne(new Vector2(758,300), Portal.PortalDirection.Right,0,levelBuilder.Obstacles[1].Body);
+                portalsManager.ActivatePortalOne(new Vector2(758,300), PortalDirection.Right,0,levelBuilder.Obstacles[1].Body);
                 end.position = new Vector2(1500, 752);
                 doorManager.AddDoor(new Vector2(1100, 200), new Vector2(225, 890), world);
             }
@@ -261,47 +261,47 @@ namespace Cubicity
             {
                 player.Position = new Vector2(200, 0);
                 objectsManager.AddEndCube(new Vector2(300, 500));
-                objectsManager.AddCube(new Vector2(400, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1700, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1700, 500), Objects.GameObject.TexturesTypes.Usual);
-                magnetManager.AddMagnetWithOpener(Magnet.Direction.Right, new Vector2(140, 370),new Vector2(1470,460));
+                objectsManager.AddCube(new Vector2(400, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1700, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1700, 500), GameObject.TexturesTypes.Usual);
+                magnetManager.AddMagnetWithOpener(Direction.Right, new Vector2(140, 370),new Vector2(1470,460));
                 end.position = new Vector2(230, 300);
                 levelBuilder.AddObstacleVertically(1200,0,500);
-                portalsManager.ActivatePortalOne(new Vector2(1840, 250), Portal.PortalDirection.Left, 1,levelBuilder.Obstacles[0].Body);
+                portalsManager.ActivatePortalOne(new Vector2(1840, 250), PortalDirection.Left, 1,levelBuilder.Obstacles[0].Body);
                 levelBuilder.AddObstacle(500, 1350, 1500);
             }
             if (currentLevel == 16)
             {
                 objectsManager.AddEndCubeWood(new Vector2(600, 50));
                 end.position = new Vector2(1400, 755);
-                portalsManager.ActivatePortalOne(new Vector2(300, 903), Portal.PortalDirection.Up, 0, levelBody);
+                portalsManager.ActivatePortalOne(new Vector2(300, 903), PortalDirection.Up, 0, levelBody);
             }
             if (currentLevel == 17)
             {
-                magnetManager.AddMagnet(Magnet.Direction.Right, new Vector2(140, 800));
-                portalsManager.ActivatePortalOne(new Vector2(350, 50), Portal.PortalDirection.Down, 1);
-                objectsManager.AddCube(new Vector2(1650, 150),Objects.GameObject.TexturesTypes.Wood);
-                objectsManager.AddCube(new Vector2(1650, 200), Objects.GameObject.TexturesTypes.Wood);
-                objectsManager.AddCube(new Vector2(1650, 280), Objects.GameObject.TexturesTypes.Wood);
+                magnetManager.AddMagnet(Direction.Right, new Vector2(140, 800));
+                portalsManager.ActivatePortalOne(new Vector2(350, 50), PortalDirection.Down, 1);
+                objectsManager.AddCube(new Vector2(1650, 150),GameObject.TexturesTypes.Wood);
+                objectsManager.AddCube(new Vector2(1650, 200), GameObject.TexturesTypes.Wood);
+                objectsManager.AddCube(new Vector2(1650, 280), GameObject.TexturesTypes.Wood);
                 levelBuilder.AddObstacle(500, 1400, 1900);
                 objectsManager.AddEndCube(new Vector2(1550, 260));
                 end.position = new Vector2(870, 752);
             }
             if (currentLevel == 18)
             {
-                portalsManager.ActivatePortalOne(new Vector2(300, 903), Portal.PortalDirection.Up, 0, levelBody);
+                portalsManager.ActivatePortalOne(new Vector2(300, 903), PortalDirection.Up, 0, levelBody);
                 objectsManager.AddEndCubeWood(new Vector2(1400, 250));
                 levelBuilder.AddObstacleVertically(840, 0, 325);
                 levelBuilder.AddObstacleVertically(960, 800, 1100);
                 levelBuilder.AddObstacleVertically(1200, 800, 1100);
                 levelBuilder.AddObstacle(200, 1330, 1430);
                 levelBuilder.AddObstacle(390, 1330, 1430);
-                objectsManager.AddCube(new Vector2(450, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 600), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 700), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 600), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 700), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 600), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 700), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 600), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 700), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 500), GameObject.TexturesTypes.Usual);
                 end.position = new Vector2(1000, 752);
             }
             if (currentLevel == 19)
@@ -309,7 +309,7 @@ namespace Cubicity
                 objectsManager.AddEndCube(new Vector2(1500, 200));
                 levelBuilder.AddObstacle(530, 1200, 1700);
                 levelBuilder.AddObstacleVertically(1200, -50, 500);
-                portalsManager.ActivatePortalOne(new Vector2(1600, 50), Portal.PortalDirection.Down, 0, levelBody);
+                portalsManager.ActivatePortalOne(new Vector2(1600, 50), PortalDirection.Down, 0, levelBody);
                 end.position = new Vector2(200, 750);
             }
             if (currentLevel == 20)
@@ -322,7 +322,7 @@ namespace Cubicity
                 levelBuilder.AddObstacleVertically(530, 660, 950);
                 levelBuilder.AddObstacleVertically(820, 660, 950);
                 levelBuilder.AddReflectingObstacle(815, 915, 100, 1850);
-                portalsManager.ActivatePortalOne(new Vector2(685, 610), Portal.PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
+                portalsManager.ActivatePortalOne(new Vector2(685, 610), PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
             }
             if (currentLevel == 21)
             {
@@ -336,7 +336,7 @@ namespace Cubicity
                 end.position = new Vector2(600, 650);
                 levelBuilder.AddObstacleVertically(530, 660, 950);
                 levelBuilder.AddObstacleVertically(815, 660, 950);
-                portalsManager.ActivatePortalOne(new Vector2(685, 610), Portal.PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
+                portalsManager.ActivatePortalOne(new Vector2(685, 610), PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
             }
             if (currentLevel == 22)
             {
@@ -351,14 +351,14 @@ namespace Cubicity
                 end.position = new Vector2(600, 650);
                 levelBuilder.AddObstacleVertically(530, 660, 950);
                 levelBuilder.AddObstacleVertically(815, 660, 950);
-                portalsManager.ActivatePortalOne(new Vector2(685, 610), Portal.PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
+                portalsManager.ActivatePortalOne(new Vector2(685, 610), PortalDirection.Down, 1, levelBuilder.Obstacles[0].Body);
             }
             if (currentLevel == 23)
             {
                 if (!Achievements.gotAchievements[10])
                     objectsManager.AddCollectible(new Vector2(1860, 35), Collectible.CollectibleType.Logo);
                 end.position = new Vector2(140, 752);
-                portalsManager.ActivatePortalOne(new Vector2(1650, 903), Portal.PortalDirection.Up, 1);
+                portalsManager.ActivatePortalOne(new Vector2(1650, 903), PortalDirection.Up, 1);
                 objectsManager.AddForceCube(new Vector2(300, 400), 420, 12);
                 objectsManager.AddEndCube(new Vector2(1420, 200));
                 levelBuilder.AddObstacleVertically(480, 825, 1000);
@@ -372,53 +372,53 @@ namespace Cubicity
             }
             if (currentLevel == 25)
             {
-                objectsManager.AddCube(new Vector2(550, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 500), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(550, 550));
                 end.position = new Vector2(1500, 750);
-                magnetManager.AddMagnetWithOpener(Magnet.Direction.Left, new Vector2(1780, 820), new Vector2(1500, 680));
+                magnetManager.AddMagnetWithOpener(Direction.Left, new Vector2(1780, 820), new Vector2(1500, 680));
                 levelBuilder.AddObstacle(720, 1050, 1900);
             }
             if (currentLevel == 26)
             {
-                objectsManager.AddCube(new Vector2(550, 450), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 450), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(550, 550));
                 end.position = new Vector2(1470, 650);
-                magnetManager.AddMagnetWithOpener(Magnet.Direction.Left, new Vector2(1780, 780), new Vector2(1500, 580));
+                magnetManager.AddMagnetWithOpener(Direction.Left, new Vector2(1780, 780), new Vector2(1500, 580));
                 levelBuilder.AddObstacle(620, 1050, 1900);
-                objectsManager.AddCube(new Vector2(400, 200), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(700, 700), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(400, 200), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(700, 700), GameObject.TexturesTypes.Usual);
             }
             if (currentLevel == 27)
             {
                 end.position = new Vector2(1400, 610);
-                objectsManager.AddCube(new Vector2(450, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 550), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(250, 550), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(850, 550), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 550), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(250, 550), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(850, 550), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddObstacle(570, 1050, 1900);
                 objectsManager.AddEndCube(new Vector2(500, 450));
-                magnetManager.AddMagnetWithOpener(Magnet.Direction.Left, new Vector2(1780, 820), new Vector2(1500, 530));
+                magnetManager.AddMagnetWithOpener(Direction.Left, new Vector2(1780, 820), new Vector2(1500, 530));
             }
             if (currentLevel == 28)
             {
                 end.position = new Vector2(940, 550);
-                objectsManager.AddCube(new Vector2(250, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(150, 350), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(250, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(150, 350), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(50, 250));
                 levelBuilder.AddObstacle(630, 520, 820);
                 levelBuilder.AddObstacle(630, 1130, 1480);
             }
             if (currentLevel == 29)
             {
-                objectsManager.AddCube(new Vector2(100, 350), Objects.GameObject.TexturesTypes.Wood);
-                objectsManager.AddCube(new Vector2(1600, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1400, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1400, 150), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(100, 350), GameObject.TexturesTypes.Wood);
+                objectsManager.AddCube(new Vector2(1600, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1400, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1400, 150), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(1500, 450));
                 end.position = new Vector2(800, 600);
-                magnetManager.AddMagnet(Magnet.Direction.Left, new Vector2(1780, 820));
+                magnetManager.AddMagnet(Direction.Left, new Vector2(1780, 820));
                 levelBuilder.AddObstacle(600, 0, 400);
                 levelBuilder.AddObstacle(500, 1300, 2000);
             }
@@ -431,7 +431,7 @@ namespace Cubicity
             }
             if (currentLevel == 31)
             {
-                objectsManager.AddCube(new Vector2(1600, 350), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1600, 350), GameObject.TexturesTypes.Usual);
                 objectsManager.AddForceCube(new Vector2(500, 350), 250, 7.5f);
                 objectsManager.AddEndCube(new Vector2(100, 450));
                 end.position = new Vector2(1690, 660);
@@ -439,10 +439,10 @@ namespace Cubicity
             }
             if (currentLevel == 32)
             {
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(500, 300));
                 levelBuilder.AddObstacleVertically(900, 550, 1000);
                 levelBuilder.AddObstacleVertically(1100, 550, 1000);
@@ -450,10 +450,10 @@ namespace Cubicity
             }
             if (currentLevel == 33)
             {
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1100, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1100, 500), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(500, 300));
                 levelBuilder.AddObstacleVertically(900, 500, 1000);
                 end.position = new Vector2(940, 388);
@@ -461,23 +461,23 @@ namespace Cubicity
             if (currentLevel == 34)
             {
                 end.position = new Vector2(1040, 530);
-                objectsManager.AddCube(new Vector2(250, 300), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(550, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(650, 350), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(450, 450), Objects.GameObject.TexturesTypes.Usual);
-                portalsManager.ActivatePortalOne(new Vector2(1840, 250), Portal.PortalDirection.Left, 1);
+                objectsManager.AddCube(new Vector2(250, 300), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(650, 350), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(450, 450), GameObject.TexturesTypes.Usual);
+                portalsManager.ActivatePortalOne(new Vector2(1840, 250), PortalDirection.Left, 1);
                 objectsManager.AddEndCube(new Vector2(50, 250));
                 levelBuilder.AddObstacle(700, 0, 250);
                 levelBuilder.AddReflectingObstacle(275, 775, 850, 1050);
                 levelBuilder.AddObstacle(480, 1000, 1200);
-                magnetManager.AddMagnetWithOpener(Magnet.Direction.Right, new Vector2(140, 820),new Vector2(200,660));
+                magnetManager.AddMagnetWithOpener(Direction.Right, new Vector2(140, 820),new Vector2(200,660));
             }
             if (currentLevel == 35)
             {
                 objectsManager.AddForceCube(new Vector2(500, 200), 200,7.5f);
                 objectsManager.AddEndCube(new Vector2(500, 350));
-                portalsManager.ActivatePortalOne(new Vector2(1840, 250), Portal.PortalDirection.Left, 1);
+                portalsManager.ActivatePortalOne(new Vector2(1840, 250), PortalDirection.Left, 1);
                 end.position = new Vector2(1540, 320);
                 levelBuilder.AddReflectingObstacle(825, 925, 100, 1800);
                 levelBuilder.AddReflectingObstacle(100, 800, 100, 200);
@@ -495,69 +495,69 @@ namespace Cubicity
             if (currentLevel == 37)
             {
                 objectsManager.AddEndCube(new Vector2(1200, 300));
-                enemiesManager.AddMachineGun(new Vector2(700, 825), Enemies.Enemy.Direction.Up);
+                enemiesManager.AddMachineGun(new Vector2(700, 825), Direction.Up);
                 end.position = new Vector2(1500, 752);
             }
             if (currentLevel == 38)
             {
                 objectsManager.AddEndCube(new Vector2(1200, 300));
-                objectsManager.AddCube(new Vector2(500, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 400), Objects.GameObject.TexturesTypes.Usual);
-                enemiesManager.AddMachineGun(new Vector2(1773, 600), Enemies.Enemy.Direction.Left);
-                enemiesManager.AddMachineGun(new Vector2(143, 700), Enemies.Enemy.Direction.Right);
+                objectsManager.AddCube(new Vector2(500, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 400), GameObject.TexturesTypes.Usual);
+                enemiesManager.AddMachineGun(new Vector2(1773, 600), Direction.Left);
+                enemiesManager.AddMachineGun(new Vector2(143, 700), Direction.Right);
                 end.position = new Vector2(950, 752);
                 levelBuilder.AddObstacle(500, 600, 1200);
             }
             if (currentLevel == 39)
             {
-                objectsManager.AddCube(new Vector2(300, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1270, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1270, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(300, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1270, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1270, 500), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(400, 300));
-                objectsManager.AddCube(new Vector2(1400, 500), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1400, 500), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddObstacle(465, 600, 1100);
                 levelBuilder.AddObstacle(490, 1500, 2000);
-                enemiesManager.AddMachineGun(new Vector2(1773, 570), Enemies.Enemy.Direction.Left);
-                enemiesManager.AddMachineGun(new Vector2(1773, 670), Enemies.Enemy.Direction.Left);
+                enemiesManager.AddMachineGun(new Vector2(1773, 570), Direction.Left);
+                enemiesManager.AddMachineGun(new Vector2(1773, 670), Direction.Left);
                 end.position = new Vector2(940, 752);
                 levelBuilder.AddObstacleVertically(900, 800, 1100);
                 levelBuilder.AddObstacleVertically(1135, 800, 1100);
             }
             if (currentLevel == 40)
             {
-                enemiesManager.AddRocketShooter(new Vector2(1750, 360), Enemies.Enemy.Direction.Left);
+                enemiesManager.AddRocketShooter(new Vector2(1750, 360), Direction.Left);
                 objectsManager.AddEndCube(new Vector2(1200, 300));
-                objectsManager.AddCube(new Vector2(200, 500), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 400), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 500), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 400), GameObject.TexturesTypes.Usual);
                 end.position = new Vector2(1300, 752);
                 doorManager.AddDoor(new Vector2(600, 350), new Vector2(200, 890), world);
             }
             if (currentLevel == 41)
             {
-                enemiesManager.AddRocketShooter(new Vector2(510, 700), Enemies.Enemy.Direction.Up);
+                enemiesManager.AddRocketShooter(new Vector2(510, 700), Direction.Up);
                 objectsManager.AddEndCube(new Vector2(1500, 300));
-                objectsManager.AddCube(new Vector2(300, 300), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(300, 300), GameObject.TexturesTypes.Usual);
                 objectsManager.AddForceCube(new Vector2(300, 100), 250, 100);
                 end.position = new Vector2(1000, 752);
                 levelBuilder.AddObstacleVertically(1300, 700, 1100);
             }
             if (currentLevel == 42)
             {
-                enemiesManager.AddRocketShooter(new Vector2(600, 790), Enemies.Enemy.Direction.Up);
+                enemiesManager.AddRocketShooter(new Vector2(600, 790), Direction.Up);
                 objectsManager.AddEndCube(new Vector2(1580, 300));
                 objectsManager.AddStick(new Vector2(1000, 400));
-                objectsManager.AddCube(new Vector2(800, 300), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(800, 300), GameObject.TexturesTypes.Usual);
                 objectsManager.AddForceCube(new Vector2(1300, 100), 250, 200);
                 levelBuilder.AddObstacleVertically(1500, 500, 1100);
                 end.position = new Vector2(1680, 752);
@@ -567,27 +567,27 @@ namespace Cubicity
                 levelBuilder.AddObstacle(190, 1500, 1900);
                 objectsManager.AddEndCube(new Vector2(1300, 300));
                 end.position = new Vector2(1500,752);
-                enemiesManager.AddRocketShooter(new Vector2(1635, 310), Enemies.Enemy.Direction.Left);
-                enemiesManager.AddMachineGun(new Vector2(600, 825), Enemies.Enemy.Direction.Up);
-                portalsManager.ActivatePortalOne(new Vector2(75, 330), Portal.PortalDirection.Right,0);
+                enemiesManager.AddRocketShooter(new Vector2(1635, 310), Direction.Left);
+                enemiesManager.AddMachineGun(new Vector2(600, 825), Direction.Up);
+                portalsManager.ActivatePortalOne(new Vector2(75, 330), PortalDirection.Right,0);
                 levelBuilder.AddReflectingObstacle(270, 880, 1750, 1850);
                 levelBuilder.AddReflectingObstacle(480, 960, 1405, 1505);
             }
             if (currentLevel == 44)
             {
                 objectsManager.AddEndCube(new Vector2(1250, 300));
-                objectsManager.AddCube(new Vector2(1250, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1250, 200), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(660, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(750, 400), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 400), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1250, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1250, 200), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(660, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(750, 400), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 400), GameObject.TexturesTypes.Usual);
                 end.position = new Vector2(1550, 732);
-                enemiesManager.AddRocketShooter(new Vector2(1750, 310),Enemies.Enemy.Direction.Left);
-                enemiesManager.AddRocketShooter(new Vector2(1650, 550), Enemies.Enemy.Direction.Left);
+                enemiesManager.AddRocketShooter(new Vector2(1750, 310),Direction.Left);
+                enemiesManager.AddRocketShooter(new Vector2(1650, 550), Direction.Left);
                 levelBuilder.AddObstacle(220, 1600, 1900);
                 levelBuilder.AddObstacle(420, 1600, 1900);
-                enemiesManager.AddMachineGun(new Vector2(650, 800), Enemies.Enemy.Direction.Up);
-                portalsManager.ActivatePortalOne(new Vector2(75, 300), Portal.PortalDirection.Right,0);
+                enemiesManager.AddMachineGun(new Vector2(650, 800), Direction.Up);
+                portalsManager.ActivatePortalOne(new Vector2(75, 300), PortalDirection.Right,0);
                 levelBuilder.AddObstacleVertically(1500, 700, 1500);
                 levelBuilder.AddReflectingObstacle(500, 800, 1760, 1860);
                 levelBuilder.AddReflectingObstacle(900, 1000, 600, 750);
@@ -597,13 +597,13 @@ namespace Cubicity
                 objectsManager.AddEndCube(new Vector2(1250, 300));
                 objectsManager.AddForceCube(new Vector2(1250, 500), 300, 30);
                 levelBuilder.AddObstacle(200, 1600, 1900);
-                enemiesManager.AddRocketShooter(new Vector2(1740, 310), Enemies.Enemy.Direction.Left);
+                enemiesManager.AddRocketShooter(new Vector2(1740, 310), Direction.Left);
                 end.position = new Vector2(1580, 700);
                 levelBuilder.AddObstacleVertically(1500, 700, 1500);
             }
             if (currentLevel == 46)
             {
-                enemiesManager.AddMachineGun(new Vector2(820, 825), Enemies.Enemy.Direction.Up);
+                enemiesManager.AddMachineGun(new Vector2(820, 825), Direction.Up);
                 end.position = new Vector2(1550, 752);
                 levelBuilder.AddObstacleVertically(740, 800, 1000);
                 levelBuilder.AddObstacleVertically(900, 800, 1000);
@@ -621,8 +621,8 @@ namespace Cubicity
             {
                 objectsManager.AddEndCubeWood(new Vector2(1550, 300));
                 objectsManager.AddCube(new Vector2(1250, 500));
-                enemiesManager.AddRocketShooter(new Vector2(800, 800), Enemies.Enemy.Direction.Up);
-                portalsManager.ActivatePortalOne(new Vector2(300, 905), Portal.PortalDirection.Up, 1);
+                enemiesManager.AddRocketShooter(new Vector2(800, 800), Direction.Up);
+                portalsManager.ActivatePortalOne(new Vector2(300, 905), PortalDirection.Up, 1);
                 levelBuilder.AddObstacleVertically(650, 800, 1000);
                 levelBuilder.AddObstacleVertically(950, 800, 1000);
                 levelBuilder.AddObstacleVertically(1400, 500, 1000);
@@ -638,18 +638,18 @@ namespace Cubicity
             if (currentLevel == 49)
             {
                 objectsManager.AddEndCube(new Vector2(1700,800));
-                objectsManager.AddCube(new Vector2(950, 300), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(950, 300), GameObject.TexturesTypes.Usual);
                 end.position = new Vector2(1500, 520);
                 levelBuilder.AddObstacle(700, 1150, 2000);
             }
             if (currentLevel == 50)
             {
                 objectsManager.AddEndCube(new Vector2(1700, 800));
-                objectsManager.AddCube(new Vector2(200, 800), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1600, 700), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1700, 700), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1650, 700), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1800, 700), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 800), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1600, 700), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1700, 700), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1650, 700), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1800, 700), GameObject.TexturesTypes.Usual);
                 planeManager.AddPlane(new Vector2(1400, 500));
                 end.position = new Vector2(1100, 752);
                 levelBuilder.AddObstacleVertically(800, 0, 350);
@@ -658,18 +658,18 @@ namespace Cubicity
             if (currentLevel == 51)
             {
                 objectsManager.AddEndCube(new Vector2(1350, 800));
-                objectsManager.AddCube(new Vector2(400, 300), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(400, 300), GameObject.TexturesTypes.Usual);
                 end.position = new Vector2(200, 752);
                 levelBuilder.AddObstacleVertically(1300, 300, 2000);
             }
             if (currentLevel == 52)
             {
-                objectsManager.AddCube(new Vector2(200, 550), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(200, 650), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 550), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(200, 650), GameObject.TexturesTypes.Usual);
 
-                objectsManager.AddCube(new Vector2(810, 750), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(810, 650), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(810, 550), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(810, 750), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(810, 650), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(810, 550), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(810, 450));
 
                 doorManager.AddDoor(new Vector2(700, 450), new Vector2(250, 890), world);
@@ -705,34 +705,34 @@ namespace Cubicity
             }
             if (currentLevel == 56)
             {
-                objectsManager.AddCube(new Vector2(1300, 550), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(1300, 450), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1300, 550), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(1300, 450), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(700, 600));
                 levelBuilder.AddObstacle(500, 850, 2000);
                 end.position = new Vector2(1100, 600);
             }
             if (currentLevel == 57)
             {
-                portalsManager.ActivatePortalOne(new Vector2(1700, 905), Portal.PortalDirection.Up, 0);
+                portalsManager.ActivatePortalOne(new Vector2(1700, 905), PortalDirection.Up, 0);
                 objectsManager.AddEndCube(new Vector2(1400, 600));
                 end.position = new Vector2(500, 752);
-                objectsManager.AddCube(new Vector2(550, 450), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(550, 450), GameObject.TexturesTypes.Usual);
                 levelBuilder.AddObstacleVertically(1000, 0, 1050);
             }
             if (currentLevel == 58)
             {
                 end.position = new Vector2(1610, 630);
-                objectsManager.AddCube(new Vector2(900, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(900, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(500, 450), Objects.GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(900, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(900, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(500, 450), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(700, 600));
                 levelBuilder.AddObstacle(550, 1000, 2000);
             }
             if (currentLevel == 59)
             {
-                portalsManager.ActivatePortalOne(new Vector2(1840, 735), Portal.PortalDirection.Left,1);
-                objectsManager.AddCube(new Vector2(150, 450), Objects.GameObject.TexturesTypes.Usual);
-                objectsManager.AddCube(new Vector2(150, 450), Objects.GameObject.TexturesTypes.Usual);
+                portalsManager.ActivatePortalOne(new Vector2(1840, 735), PortalDirection.Left,1);
+                objectsManager.AddCube(new Vector2(150, 450), GameObject.TexturesTypes.Usual);
+                objectsManager.AddCube(new Vector2(150, 450), GameObject.TexturesTypes.Usual);
                 objectsManager.AddEndCube(new Vector2(550, 600));
                 end.position = new Vector2(900, 650);
                 levelBuilder.AddResettingObstacle(500, 600, 750, 1900);

@@ -101,16 +101,16 @@ namespace Cubicity
         {
             if (BaseGame.EnableController)
             {
-                if (AController.controller.ButtonPressedFrame(Buttons.DPadDown) ||
-                    AController.controller.ButtonPressedFrame(Buttons.LeftThumbstickDown))
+                if (controller.ButtonPressedFrame(Buttons.DPadDown) ||
+                    controller.ButtonPressedFrame(Buttons.LeftThumbstickDown))
                 {
                     choosed++;
                     choosed %= optionsChoices.Count;
                     if (BaseGame.EnableSFX)
                         menuMoving.CreateInstance().Play();
                 }
-                if (AController.controller.ButtonPressedFrame(Buttons.DPadUp) ||
-                   AController.controller.ButtonPressedFrame(Buttons.LeftThumbstickUp))
+                if (controller.ButtonPressedFrame(Buttons.DPadUp) ||
+                   controller.ButtonPressedFrame(Buttons.LeftThumbstickUp))
                 {
                     choosed--;
                     choosed %= optionsChoices.Count();
@@ -120,7 +120,7 @@ namespace Cubicity
                         menuMoving.CreateInstance().Play();
                 }
 
-                if (AController.controller.ButtonPressedFrame(Buttons.A))
+                if (controller.ButtonPressedFrame(Buttons.A))
                 {
                     if (BaseGame.EnableSFX)
                         menuChoosing.CreateInstance().Play();
@@ -165,7 +165,7 @@ namespace Cubicity
                     else
                         Exit();
                 }
-                if (AController.controller.ButtonPressedFrame(Buttons.B))
+                if (controller.ButtonPressedFrame(Buttons.B))
                 {
                     if (BaseGame.EnableSFX)
                         menuChoosing.CreateInstance().Play();

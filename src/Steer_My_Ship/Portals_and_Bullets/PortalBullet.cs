@@ -8,7 +8,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Common;
 using FarseerPhysics.Collision;
-using FarseerPhysics.DebugViews;
 using DrateDex;
 
 namespace Cubicity

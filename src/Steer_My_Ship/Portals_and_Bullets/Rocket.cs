@@ -5,7 +5,6 @@ using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Common;
-using FarseerPhysics.DebugViews;
 using DrateDex;
 using Microsoft.Xna.Framework.Audio;
 

@@ -3,7 +3,6 @@ namespace Cubicity
     using System.Collections.Generic;
     using DrateDex;
     using FarseerPhysics.Common;
-    using FarseerPhysics.Common.ConvexHull;
     using FarseerPhysics.Dynamics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;

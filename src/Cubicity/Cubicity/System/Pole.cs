@@ -126,7 +126,7 @@ namespace Cubicity
                                 ObjectWillMoveToPole = null;
                                 return fraction;
                             }
-                            else if (objectList[i].CurrentState == GameObject.States.Free || objectList[i].CurrentState == GameObject.States.MovingToMagnet
+                            else if (objectList[i].CurrentState == GameObject.States.Physician || objectList[i].CurrentState == GameObject.States.MovingToMagnet
                                 || objectList[i].CurrentState == GameObject.States.WithMagnet || objectList[i].CurrentState == GameObject.States.OnPlane)
                             {
                                 ObjectWillMoveToPole = objectList[i];

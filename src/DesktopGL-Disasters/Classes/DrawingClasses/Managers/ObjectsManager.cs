@@ -464,7 +464,7 @@ namespace Cubicity
 
             for (int i = 0; i < objects.Count; i++)
             {
-                if (objects[i] != gameObject && objects[i].CurrentState == GameObject.States.FreeInWorld)
+                if (objects[i] != gameObject && objects[i].CurrentState == GameObject.States.Physician)
                 {
 
                     Vector2 direction = gameObject.Position - objects[i].Position;

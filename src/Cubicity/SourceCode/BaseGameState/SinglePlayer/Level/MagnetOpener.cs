@@ -94,8 +94,8 @@ namespace Cubicity
             NumberOfObjectCollidingWithDoorOpener = 0;
             while (contactEdge != null)
             {
-                if (contactEdge.Contact.FixtureB.Body.UserData != null && contactEdge.Contact.FixtureB.Body.UserData.GetType() == typeof(Cube) && ((Cube)contactEdge.Contact.FixtureB.Body.UserData).CurrentState == GameObject.States.Ground ||
-                    contactEdge.Contact.FixtureA.Body.UserData != null && contactEdge.Contact.FixtureA.Body.UserData.GetType() == typeof(Cube) && ((Cube)contactEdge.Contact.FixtureA.Body.UserData).CurrentState == GameObject.States.Ground)
+                if (contactEdge.Contact.FixtureB.Body.UserData != null && contactEdge.Contact.FixtureB.Body.UserData.GetType() == typeof(Cube) && ((Cube)contactEdge.Contact.FixtureB.Body.UserData).CurrentState == GameObject.States.Physician ||
+                    contactEdge.Contact.FixtureA.Body.UserData != null && contactEdge.Contact.FixtureA.Body.UserData.GetType() == typeof(Cube) && ((Cube)contactEdge.Contact.FixtureA.Body.UserData).CurrentState == GameObject.States.Physician)
                     NumberOfObjectCollidingWithDoorOpener++;
                 contactEdge = contactEdge.Next;
             }
