@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Cubicity.Tests
+{
+    /// <summary>
+    /// Runs the real game as Program.Main does (new BaseGame, Run) in the X display the tests were started in,
+    /// with a script that is stepped once a frame, before the game's own components, until it ends.
+    /// </summary>
+    static class GameRun
+    {
+        public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "cubicity-tests-" + Environment.ProcessId);
+
+        static GameRun()
+        {
+            // The Storage stand-in keeps its containers under the user's data folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+        }
+
+        public static string SaveFile
+        {
+            get { return Path.Combine(SaveFolder, "Cubicity", "data", "data.BAC"); }
+        }
+
+        public static void ClearSave()
+        {
+            if (File.Exists(SaveFile))
+                File.Delete(SaveFile);
+            BaseGame.achievedLevel = 0;
+        }
+
+        public static void Play(Func<BaseGame, IEnumerable<object>> script)
+        {
+            using (BaseGame game = new BaseGame())
+            {
+                Driver driver = new Driver(game, script(game).GetEnumerator());
+                game.Components.Add(driver);
+                game.Run();
+                Assert.True(driver.Finished, "the game ended before its script");
+            }
+        }
+
+        /// <summary>Yields a frame at a time until the condition holds; fails after the given seconds of frames.</summary>
+        public static IEnumerable<object> Until(Func<bool> condition, float seconds, string what)
+        {
+            for (int frame = 0; !condition(); frame++)
+            {
+                Assert.True(frame < seconds * 60, "timed out waiting for " + what);
+                yield return null;
+            }
+        }
+
+        public static IEnumerable<object> Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                yield return null;
+        }
+
+        public static T Find<T>(this Game game) where T : class
+        {
+            return game.Components.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>Sends real input to the game's window through the X server, as a player would.</summary>
+        public static void Xdo(string arguments)
+        {
+            using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+                xdotool.WaitForExit();
+        }
+
+        /// <summary>Steps the script a frame at a time; a yielded sequence runs to its end before the script goes on.</summary>
+        class Driver : GameComponent
+        {
+            Stack<IEnumerator<object>> scripts = new Stack<IEnumerator<object>>();
+            public bool Finished;
+
+            public Driver(Game game, IEnumerator<object> script)
+                : base(game)
+            {
+                scripts.Push(script);
+                UpdateOrder = int.MinValue;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                while (scripts.Count > 0)
+                {
+                    if (!scripts.Peek().MoveNext())
+                        scripts.Pop();
+                    else if (scripts.Peek().Current is IEnumerable<object> inner)
+                        scripts.Push(inner.GetEnumerator());
+                    else
+                        return;
+                }
+                if (!Finished)
+                {
+                    Finished = true;
+                    Game.Exit();
+                }
+            }
+        }
+    }
+}
