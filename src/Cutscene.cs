@@ -66,7 +66,7 @@ namespace Cubicity
         protected override void LoadContent()
         {
             if(BaseGame.loadingThread != null)
-                BaseGame.loadingThread.Abort();
+                BaseGame.loadingThread.Join();
 
             // Get the scale factors
             float scaleXDir = GraphicsDevice.Viewport.Width / 1920.0f, scaleYDir = GraphicsDevice.Viewport.Height / 1080.0f;

@@ -195,7 +195,7 @@ namespace Cubicity
         protected override void LoadContent()
         {
             if (BaseGame.loadingThread != null)
-                BaseGame.loadingThread.Abort();
+                BaseGame.loadingThread.Join();
             spriteBatch = new SpriteBatch(GraphicsDevice);
             fade = new Fade(spriteBatch, GraphicsDevice, 160, Game.Content);
             fade.CurrentState = Fade.FadeStates.In;
