@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -36,14 +37,15 @@ namespace Cubicity.Tests
             BaseGame.achievedLevel = 0;
         }
 
-        public static void Play(Func<BaseGame, IEnumerable<object>> script)
+        /// <summary>Runs the game until the script ends, then exits it; false if the game ended first.</summary>
+        public static bool Play(Func<BaseGame, IEnumerable<object>> script)
         {
             using (BaseGame game = new BaseGame())
             {
                 Driver driver = new Driver(game, script(game).GetEnumerator());
                 game.Components.Add(driver);
                 game.Run();
-                Assert.True(driver.Finished, "the game ended before its script");
+                return driver.Finished;
             }
         }
 
@@ -73,6 +75,31 @@ namespace Cubicity.Tests
         {
             using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
                 xdotool.WaitForExit();
+        }
+
+        /// <summary>Points at a place of the 1920 x 1080 layout and holds the left button down for a few frames.</summary>
+        public static IEnumerable<object> Click(int x, int y)
+        {
+            Xdo("mousemove " + x + " " + y);
+            yield return Frames(5);
+            Xdo("mousedown 1");
+            yield return Frames(5);
+            Xdo("mouseup 1");
+            yield return Frames(2);
+        }
+
+        /// <summary>Holds a key down for a few frames.</summary>
+        public static IEnumerable<object> Press(string key)
+        {
+            Xdo("keydown " + key);
+            yield return Frames(5);
+            Xdo("keyup " + key);
+            yield return Frames(2);
+        }
+
+        public static object Field(this object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>Steps the script a frame at a time; a yielded sequence runs to its end before the script goes on.</summary>

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Cubicity.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void TheGameShowsTheLogoThenTheMainMenuWhoseExitEndsIt()
+        {
+            Assert.False(GameRun.Play(game => ExitFromTheMainMenu(game)), "Exit did not end the game");
+        }
+
+        static IEnumerable<object> ExitFromTheMainMenu(BaseGame game)
+        {
+            yield return GameRun.Until(() => game.Find<GameLogo>() != null, 10, "the logo");
+            yield return GameRun.Until(() => game.Find<MainMenuState>() != null, 20, "the main menu");
+            yield return GameRun.Click(350, 910);
+            yield return GameRun.Frames(600);
+        }
+    }
+}
