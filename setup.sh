@@ -6,7 +6,7 @@ if [ "$(id -u)" != 0 ]; then SUDO=sudo; fi
 export DEBIAN_FRONTEND=noninteractive
 $SUDO apt-get update
 $SUDO apt-get install -y --no-install-recommends \
-    xvfb xauth xdotool libsdl2-2.0-0 libopenal-dev libgl1-mesa-dri libfreeimage-dev ffmpeg fonts-dejavu-core
+    xvfb xauth xdotool matchbox-window-manager libsdl2-2.0-0 libopenal-dev libgl1-mesa-dri libfreeimage-dev ffmpeg fonts-dejavu-core
 # The MonoGame content tool calls ffmpeg and ffprobe under these names.
 $SUDO ln -sf "$(command -v ffmpeg)" /usr/local/bin/mgcb-ffmpeg
 $SUDO ln -sf "$(command -v ffprobe)" /usr/local/bin/mgcb-ffprobe

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -77,15 +78,28 @@ namespace Cubicity.Tests
                 xdotool.WaitForExit();
         }
 
-        /// <summary>Points at a place of the 1920 x 1080 layout and holds the left button down for a few frames.</summary>
+        /// <summary>Points at a place of the 1920 x 1080 layout and clicks the left button there.</summary>
         public static IEnumerable<object> Click(int x, int y)
         {
             Xdo("mousemove " + x + " " + y);
             yield return Frames(5);
             Xdo("mousedown 1");
-            yield return Frames(5);
+            yield return UntilButton(ButtonState.Pressed);
+            yield return Frames(3);
             Xdo("mouseup 1");
-            yield return Frames(2);
+            yield return UntilButton(ButtonState.Released);
+        }
+
+        /// <summary>SDL reads the buttons again only once the pointer moves, so the pointer is nudged until it does.</summary>
+        static IEnumerable<object> UntilButton(ButtonState state)
+        {
+            for (int frame = 0; Mouse.GetState().LeftButton != state; frame++)
+            {
+                Assert.True(frame < 120, "the left button is not " + state);
+                if (frame % 10 == 0)
+                    Xdo(frame % 20 == 0 ? "mousemove_relative 1 0" : "mousemove_relative -- -1 0");
+                yield return null;
+            }
         }
 
         /// <summary>Holds a key down for a few frames.</summary>
