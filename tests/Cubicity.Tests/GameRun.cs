@@ -15,16 +15,11 @@ namespace Cubicity.Tests
     /// <summary>
     /// Runs the real game as Program.Main does (new BaseGame, Run) in the X display the tests were started in,
     /// with a script that is stepped once a frame, before the game's own components, until it ends.
+    /// Each run is a process of its own, since a process holds one Game; the save folder is shared by the runs.
     /// </summary>
     static class GameRun
     {
         public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "cubicity-tests-" + Environment.ProcessId);
-
-        static GameRun()
-        {
-            // The Storage stand-in keeps its containers under the user's data folder.
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
-        }
 
         public static string SaveFile
         {
@@ -35,18 +30,39 @@ namespace Cubicity.Tests
         {
             if (File.Exists(SaveFile))
                 File.Delete(SaveFile);
-            BaseGame.achievedLevel = 0;
         }
 
-        /// <summary>Runs the game until the script ends, then exits it; false if the game ended first.</summary>
-        public static bool Play(Func<BaseGame, IEnumerable<object>> script)
+        /// <summary>Plays the named script of the given class in a new game; false if the game ended before the script.</summary>
+        public static bool Play(Type owner, string script)
         {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(typeof(GameRun).Assembly.Location);
+            start.ArgumentList.Add(owner.FullName);
+            start.ArgumentList.Add(script);
+            // The Storage stand-in keeps its containers under the user's data folder.
+            start.Environment["XDG_DATA_HOME"] = SaveFolder;
+            using (Process run = Process.Start(start))
+            {
+                System.Threading.Tasks.Task<string> errors = run.StandardError.ReadToEndAsync();
+                string output = run.StandardOutput.ReadToEnd();
+                Assert.True(run.WaitForExit(300000), "the game did not end");
+                Assert.True(run.ExitCode == 0 || run.ExitCode == 2, output + errors.Result);
+                return run.ExitCode == 0;
+            }
+        }
+
+        /// <summary>The entry of a run: 0 when the script ended, 2 when the game ended first; an exception fails it.</summary>
+        public static int Main(string[] args)
+        {
+            MethodInfo script = Type.GetType(args[0]).GetMethod(args[1], BindingFlags.NonPublic | BindingFlags.Static);
             using (BaseGame game = new BaseGame())
             {
-                Driver driver = new Driver(game, script(game).GetEnumerator());
+                Driver driver = new Driver(game, ((IEnumerable<object>)script.Invoke(null, new object[] { game })).GetEnumerator());
                 game.Components.Add(driver);
                 game.Run();
-                return driver.Finished;
+                // The game's loading threads may still wait for the game's own thread, which has ended.
+                Environment.Exit(driver.Finished ? 0 : 2);
+                return 0;
             }
         }
 
@@ -58,6 +74,13 @@ namespace Cubicity.Tests
                 Assert.True(frame < seconds * 60, "timed out waiting for " + what);
                 yield return null;
             }
+        }
+
+        /// <summary>Waits for the main menu, faded in.</summary>
+        public static IEnumerable<object> MainMenu(Game game)
+        {
+            yield return Until(() => game.Find<MainMenuState>() != null, 20, "the main menu");
+            yield return Until(() => BaseGame.fade.CurrentState == DrateDex.Fade.FadeStates.In && BaseGame.fade.Ended(), 10, "the main menu's fade-in");
         }
 
         public static IEnumerable<object> Frames(int count)
@@ -82,20 +105,21 @@ namespace Cubicity.Tests
         public static IEnumerable<object> Click(int x, int y)
         {
             Xdo("mousemove " + x + " " + y);
-            yield return Frames(5);
+            yield return UntilMouse(mouse => Math.Abs(mouse.X - x) <= 1 && mouse.Y == y, "at " + x + ", " + y);
+            yield return Frames(10);
             Xdo("mousedown 1");
-            yield return UntilButton(ButtonState.Pressed);
+            yield return UntilMouse(mouse => mouse.LeftButton == ButtonState.Pressed, "pressed");
             yield return Frames(3);
             Xdo("mouseup 1");
-            yield return UntilButton(ButtonState.Released);
+            yield return UntilMouse(mouse => mouse.LeftButton == ButtonState.Released, "released");
         }
 
-        /// <summary>SDL reads the buttons again only once the pointer moves, so the pointer is nudged until it does.</summary>
-        static IEnumerable<object> UntilButton(ButtonState state)
+        /// <summary>SDL reads the mouse again only once the pointer moves, so the pointer is nudged until it does.</summary>
+        static IEnumerable<object> UntilMouse(Func<MouseState, bool> condition, string what)
         {
-            for (int frame = 0; Mouse.GetState().LeftButton != state; frame++)
+            for (int frame = 0; !condition(Mouse.GetState()); frame++)
             {
-                Assert.True(frame < 120, "the left button is not " + state);
+                Assert.True(frame < 120, "the mouse is not " + what);
                 if (frame % 10 == 0)
                     Xdo(frame % 20 == 0 ? "mousemove_relative 1 0" : "mousemove_relative -- -1 0");
                 yield return null;

@@ -8,13 +8,13 @@ namespace Cubicity.Tests
         [Fact]
         public void TheGameShowsTheLogoThenTheMainMenuWhoseExitEndsIt()
         {
-            Assert.False(GameRun.Play(game => ExitFromTheMainMenu(game)), "Exit did not end the game");
+            Assert.False(GameRun.Play(typeof(StartTests), "ExitFromTheMainMenu"), "Exit did not end the game");
         }
 
         static IEnumerable<object> ExitFromTheMainMenu(BaseGame game)
         {
             yield return GameRun.Until(() => game.Find<GameLogo>() != null, 10, "the logo");
-            yield return GameRun.Until(() => game.Find<MainMenuState>() != null, 20, "the main menu");
+            yield return GameRun.MainMenu(game);
             yield return GameRun.Click(350, 910);
             yield return GameRun.Frames(600);
         }

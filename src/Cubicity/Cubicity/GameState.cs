@@ -194,8 +194,6 @@ namespace Cubicity
         }
         protected override void LoadContent()
         {
-            if (BaseGame.loadingThread != null)
-                BaseGame.loadingThread.Join();
             spriteBatch = new SpriteBatch(GraphicsDevice);
             fade = new Fade(spriteBatch, GraphicsDevice, 160, Game.Content);
             fade.CurrentState = Fade.FadeStates.In;
@@ -268,6 +266,9 @@ namespace Cubicity
 
         void LoadGame()
         {
+            // The game's preloading ends first: it waits for the game's thread, so it is waited for here, not there.
+            if (BaseGame.loadingThread != null)
+                BaseGame.loadingThread.Join();
             winningEffect = Game.Content.Load<SoundEffect>(@"Sounds\effects\CUB_SFX_Reeling_002").CreateInstance();
             winningEffect.IsLooped = true;
             winningEffect.Pitch = 0.2f;
