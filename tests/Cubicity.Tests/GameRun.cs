@@ -106,12 +106,26 @@ namespace Cubicity.Tests
         {
             Xdo("mousemove " + x + " " + y);
             yield return UntilMouse(mouse => Math.Abs(mouse.X - x) <= 1 && mouse.Y == y, "at " + x + ", " + y);
-            yield return Frames(10);
+            // The menus see the pointer when they are drawn, which may be less often than they are updated.
+            int drawn = Driver.Draws;
+            yield return Until(() => Driver.Draws >= drawn + 3, 10, "the pointer to be drawn");
             Xdo("mousedown 1");
             yield return UntilMouse(mouse => mouse.LeftButton == ButtonState.Pressed, "pressed");
             yield return Frames(3);
             Xdo("mouseup 1");
             yield return UntilMouse(mouse => mouse.LeftButton == ButtonState.Released, "released");
+        }
+
+        /// <summary>Clicks at a place until what the click is for comes about, as a player clicks again when a click is lost.</summary>
+        public static IEnumerable<object> Click(int x, int y, Func<bool> done, string what)
+        {
+            for (int attempt = 0; !done(); attempt++)
+            {
+                Assert.True(attempt < 3, "clicking at " + x + ", " + y + " did not bring " + what);
+                yield return Click(x, y);
+                for (int frame = 0; frame < 60 && !done(); frame++)
+                    yield return null;
+            }
         }
 
         /// <summary>SDL reads the mouse again only once the pointer moves, so the pointer is nudged until it does.</summary>
@@ -141,8 +155,9 @@ namespace Cubicity.Tests
         }
 
         /// <summary>Steps the script a frame at a time; a yielded sequence runs to its end before the script goes on.</summary>
-        class Driver : GameComponent
+        class Driver : DrawableGameComponent
         {
+            public static int Draws;
             Stack<IEnumerator<object>> scripts = new Stack<IEnumerator<object>>();
             public bool Finished;
 
@@ -151,6 +166,11 @@ namespace Cubicity.Tests
             {
                 scripts.Push(script);
                 UpdateOrder = int.MinValue;
+            }
+
+            public override void Draw(GameTime gameTime)
+            {
+                Draws++;
             }
 
             public override void Update(GameTime gameTime)

@@ -27,8 +27,7 @@ namespace Cubicity.Tests
         static IEnumerable<object> StartNewGame(BaseGame game, bool skipWithEscape)
         {
             yield return GameRun.MainMenu(game);
-            yield return GameRun.Click(300, 400);
-            Assert.True((bool)game.Find<MainMenuState>().Field("startSyncing"), "Start new game was not chosen");
+            yield return GameRun.Click(300, 400, () => (bool)game.Find<MainMenuState>().Field("startSyncing"), "the intro");
             yield return GameRun.Until(() => (bool)game.Find<MainMenuState>().Field("playVideo"), 10, "the intro");
             yield return GameRun.Until(() => game.Find<Cutscene>() != null, 10, "the cutscene");
             Cutscene cutscene = game.Find<Cutscene>();

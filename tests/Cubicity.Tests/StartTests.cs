@@ -15,7 +15,7 @@ namespace Cubicity.Tests
         {
             yield return GameRun.Until(() => game.Find<GameLogo>() != null, 10, "the logo");
             yield return GameRun.MainMenu(game);
-            yield return GameRun.Click(350, 910);
+            yield return GameRun.Click(350, 910, () => false, "the end of the game");
             yield return GameRun.Frames(600);
         }
     }
