@@ -23,6 +23,12 @@ namespace Cubicity.Tests
             Assert.True(GameRun.Play(typeof(LevelTests), "ResumeFromTheMainMenu"));
         }
 
+        [Fact]
+        public void TheMagnetPullsTheCubeItIsCastAtToThePlayer()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "PullTheEndCube"));
+        }
+
         /// <summary>Starts a level as Load level does: the screen before it goes, a GameState on the level comes.</summary>
         static IEnumerable<object> StartLevel(BaseGame game, int level)
         {
@@ -54,6 +60,18 @@ namespace Cubicity.Tests
             // The goal of level 1 is at (1500, 752) and 155 x 200 pixels; the floor's top is at 902 pixels.
             endCube.physicsBody.Position = new Vector2(16.2f, 8.5f);
             yield return GameRun.Until(() => gameState.CurrentLevel == 2, 10, "level 1 to be won");
+        }
+
+        static IEnumerable<object> PullTheEndCube(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return StartLevel(game, 1);
+            GameState gameState = game.Find<GameState>();
+            Cube endCube = ((ObjectsManager)gameState.Field("objectsManager")).EndCube;
+            yield return GameRun.Until(() => gameState.CurrentState == GameState.GameStates.Playing && endCube.CurrentState == GameObject.States.Physician, 30, "the level to be played");
+            Vector2 cube = endCube.physicsBody.Position * 100;
+            yield return GameRun.Click((int)cube.X, (int)cube.Y, () => endCube.CurrentState != GameObject.States.Physician, "the magnet");
+            yield return GameRun.Until(() => endCube.CurrentState == GameObject.States.WithPlayer, 10, "the cube to reach the player");
         }
 
         static IEnumerable<object> ResumeFromTheMainMenu(BaseGame game)
