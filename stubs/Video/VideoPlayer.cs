@@ -1,6 +1,6 @@
 // Stand-in for SeeSharp's Xna.Video.VideoPlayer (a DirectShow video player): it decodes nothing.
-// It "loads" the given number of blank frames in the background, shows the frame it is given, and stops after the last.
-using System.Threading;
+// It "loads" the given number of blank frames, two thirds before playing and the rest while playing,
+// shows the frame it is given, and stops after the last one.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -9,11 +9,10 @@ namespace SeeSharp.Xna.Video
     public class VideoPlayer
     {
         int frames;
-        volatile int loadedTexture;
 
         public VideoState CurrentState { get; set; }
         public int CurrentTexture { get; private set; }
-        public int LoadedTexture { get { return loadedTexture; } }
+        public int LoadedTexture { get; private set; }
         public Texture2D OutputFrame { get; private set; }
 
         public VideoPlayer(string file, GraphicsDevice graphicsDevice, int frames)
@@ -30,25 +29,18 @@ namespace SeeSharp.Xna.Video
         public void Play()
         {
             CurrentState = VideoState.Playing;
-            new Thread(LoadFrames) { IsBackground = true }.Start();
-        }
-
-        void LoadFrames()
-        {
-            while (loadedTexture < frames)
-            {
-                loadedTexture++;
-                Thread.Sleep(1);
-            }
+            LoadedTexture = frames * 2 / 3;
         }
 
         public void Update(float elapsed, int frame)
         {
             if (CurrentState == VideoState.Stopped)
                 return;
-            CurrentTexture = MathHelper.Clamp(frame, 0, frames - 1);
-            if (frame >= frames - 1)
+            LoadedTexture = frames;
+            // A frame before the one shown means the clock it follows has run out and begun again.
+            if (frame >= frames - 1 || frame < CurrentTexture)
                 CurrentState = VideoState.Stopped;
+            CurrentTexture = MathHelper.Clamp(frame, 0, frames - 1);
         }
 
         public void Clear()
