@@ -65,7 +65,6 @@ namespace Cubicity
         // Load all the content and set a few variables
         protected override void LoadContent()
         {
-
             // Get the scale factors
             float scaleXDir = GraphicsDevice.Viewport.Width / 1920.0f, scaleYDir = GraphicsDevice.Viewport.Height / 1080.0f;
 
