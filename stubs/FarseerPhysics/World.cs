@@ -101,14 +101,15 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Reports every fixture the segment enters (sensors and category-None ones included), farthest first.
+        /// Reports every fixture the segment enters (sensors and category-None ones included), farthest first. Like the
+        /// point tests, it sees a body from its creation, as Farseer's broad phase holds a fixture from its creation.
         /// </summary>
         public void RayCast(RayCastCallback callback, Vector2 point1, Vector2 point2)
         {
             if (point1 == point2)
                 return;
             List<RayHit> hits = new List<RayHit>();
-            foreach (Body body in bodies)
+            foreach (Body body in bodies.Concat(bodiesToAdd))
             {
                 Transform xf = body.GetTransform();
                 foreach (Fixture fixture in body.fixtures)
@@ -138,7 +139,7 @@ namespace FarseerPhysics.Dynamics
         public Fixture TestPoint(Vector2 point) => TestPointAll(point).FirstOrDefault();
 
         public List<Fixture> TestPointAll(Vector2 point) =>
-            bodies.SelectMany(b => b.fixtures).Where(f => f.TestPoint(point)).ToList();
+            bodies.Concat(bodiesToAdd).SelectMany(b => b.fixtures).Where(f => f.TestPoint(point)).ToList();
 
         internal void QueueAdd(Body body) => bodiesToAdd.Add(body);
 
