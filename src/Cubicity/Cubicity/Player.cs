@@ -1709,14 +1709,14 @@ namespace Cubicity
                         {
                             if (cubesWithMe[i].IsMagnet && !cubesWithMe[i].IsEndCube)
                             {
-                                index = i;
+                                index = gameObjectsWithMe.IndexOf(cubesWithMe[i]);
                                 break;
                             }
                         }
                     }
-                    int cubeIndex = cubesWithMe.IndexOf(gameObjectsWithMe[index] as Cube);
-                    cubesWithMe[cubeIndex].LeftIt();
-                    cubesWithMe.RemoveAt(cubeIndex);
+                    // The cubes of a merged pair parted in a portal are held but in no list of their kind.
+                    gameObjectsWithMe[index].LeftIt();
+                    cubesWithMe.Remove(gameObjectsWithMe[index] as Cube);
                 }
                 else
                 {
