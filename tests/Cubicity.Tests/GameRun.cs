@@ -149,6 +149,15 @@ namespace Cubicity.Tests
             yield return Frames(2);
         }
 
+        /// <summary>Holds a key down until what it is for comes about, as a key can reach the game a few frames late.</summary>
+        public static IEnumerable<object> Press(string key, Func<bool> done, string what)
+        {
+            Xdo("keydown " + key);
+            yield return Until(done, 5, what);
+            Xdo("keyup " + key);
+            yield return Frames(2);
+        }
+
         public static object Field(this object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);

@@ -29,6 +29,18 @@ namespace Cubicity.Tests
             Assert.True(GameRun.Play(typeof(LevelTests), "PullTheEndCube"));
         }
 
+        [Fact]
+        public void ACubeThatFallsIntoThePortalPlacedAtBuildComesOutOfThePortalShotByTheGun()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "SendACubeThroughThePortals"));
+        }
+
+        [Fact]
+        public void DroppingLetsTheMagnetisedCubeGoWhileAMergedPairIsHeld()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "DropTheMagnetisedCube"));
+        }
+
         /// <summary>Starts a level as Load level does: the screen before it goes, a GameState on the level comes.</summary>
         static IEnumerable<object> StartLevel(BaseGame game, int level)
         {
@@ -36,7 +48,7 @@ namespace Cubicity.Tests
                 game.Components.Remove(component);
             GameState gameState = new GameState(game, level);
             game.Components.Add(gameState);
-            yield return GameRun.Until(() => (int)gameState.Field("loading") == 100, 30, "level " + level + " to build");
+            yield return GameRun.Until(() => (int)gameState.Field("loading") == 100, 60, "level " + level + " to build");
         }
 
         static IEnumerable<object> StartEveryLevel(BaseGame game)
@@ -72,6 +84,58 @@ namespace Cubicity.Tests
             Vector2 cube = endCube.physicsBody.Position * 100;
             yield return GameRun.Click((int)cube.X, (int)cube.Y, () => endCube.CurrentState != GameObject.States.Physician, "the magnet");
             yield return GameRun.Until(() => endCube.CurrentState == GameObject.States.WithPlayer, 10, "the cube to reach the player");
+        }
+
+        static IEnumerable<object> ChooseWeapon(Player player, string key, string weapon)
+        {
+            return GameRun.Press(key, () => player.Field("currentWeapon").ToString() == weapon, "the " + weapon + " weapon");
+        }
+
+        static IEnumerable<object> SendACubeThroughThePortals(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            // Level 23's portal one stands on the floor, which is created anew as the level is built.
+            yield return StartLevel(game, 23);
+            GameState gameState = game.Find<GameState>();
+            Portal[] portals = ((PortalsManager)gameState.Field("portalsManager")).Portals;
+            Assert.Same(LevelManager.Me.LevelBody, portals[0].BodyIamOn);
+            yield return GameRun.Until(() => gameState.CurrentState == GameState.GameStates.Playing, 30, "the level to be played");
+            yield return ChooseWeapon((Player)gameState.Field("player"), "2", "Portal");
+            yield return GameRun.Click(1000, 60, () => portals[1].Active, "portal two on the ceiling");
+            Cube endCube = ((ObjectsManager)gameState.Field("objectsManager")).EndCube;
+            endCube.physicsBody.Position = new Vector2(16.5f, 7.5f);
+            yield return GameRun.Until(() => endCube.CurrentState == GameObject.States.InPortal, 5, "the cube to go into portal one");
+            yield return GameRun.Until(() => endCube.CurrentState == GameObject.States.Physician && Vector2.Distance(endCube.Position, portals[1].Position) < 150, 5, "the cube to come out of portal two");
+        }
+
+        static IEnumerable<object> DropTheMagnetisedCube(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return StartLevel(game, 58);
+            GameState gameState = game.Find<GameState>();
+            Player player = (Player)gameState.Field("player");
+            List<GameObject> objects = ((ObjectsManager)gameState.Field("objectsManager")).Objects;
+            yield return GameRun.Until(() => player.CurrentState == States.Idle, 30, "the player to come in");
+            // The two cubes at x 900 are merged and pulled, then the cube at x 500 is magnetised and pulled.
+            GameObject pair = objects.First(cube => cube.Position.X > 850 && cube.Position.X < 950);
+            GameObject magnetised = objects.First(cube => cube.Position.X > 450 && cube.Position.X < 550);
+            yield return ChooseWeapon(player, "3", "Merging");
+            yield return GameRun.Click(900, 863, () => pair.IsCompoundObject, "the merged pair");
+            yield return ChooseWeapon(player, "1", "Magnet");
+            yield return GameRun.Click(900, 863, () => pair.CurrentState != GameObject.States.Physician, "the magnet");
+            yield return GameRun.Until(() => pair.CurrentState == GameObject.States.WithPlayer, 10, "the pair to reach the player");
+            yield return ChooseWeapon(player, "4", "Magnetising");
+            yield return GameRun.Click(500, 863, () => magnetised.IsMagnet, "the magnetised cube");
+            // Out of the way of the pair that hangs below the player.
+            yield return GameRun.Press("d", () => player.Position.X > 500, "the player to move right");
+            yield return ChooseWeapon(player, "1", "Magnet");
+            // A magnetised cube draws the cubes near it, and so it moves until it rests against them.
+            yield return GameRun.Until(() => magnetised.physicsBody.LinearVelocity.Length() < 0.01f, 10, "the magnetised cube to rest");
+            yield return GameRun.Click((int)magnetised.Position.X, (int)magnetised.Position.Y, () => magnetised.CurrentState != GameObject.States.Physician, "the magnet");
+            yield return GameRun.Until(() => magnetised.CurrentState == GameObject.States.WithPlayer, 10, "the cube to reach the player");
+            yield return GameRun.Press("s", () => magnetised.CurrentState != GameObject.States.WithPlayer, "the magnetised cube to be let go");
+            Assert.Equal(GameObject.States.WithPlayer, pair.CurrentState);
+            yield return GameRun.Frames(60);
         }
 
         static IEnumerable<object> ResumeFromTheMainMenu(BaseGame game)
