@@ -42,7 +42,7 @@ namespace Cubicity.Tests
         }
 
         /// <summary>Starts a level as Load level does: the screen before it goes, a GameState on the level comes.</summary>
-        static IEnumerable<object> StartLevel(BaseGame game, int level)
+        internal static IEnumerable<object> StartLevel(BaseGame game, int level)
         {
             foreach (IGameComponent component in game.Components.Where(component => !(component.GetType().DeclaringType == typeof(GameRun))).ToList())
                 game.Components.Remove(component);
