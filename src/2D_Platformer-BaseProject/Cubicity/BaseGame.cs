@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using DrateDex;
 using System.IO;
+using System.Reflection;
 using SeeSharp.Xna.Video;
 using VideoPlayer = SeeSharp.Xna.Video.VideoPlayer;
 #endregion
@@ -79,6 +80,7 @@ namespace Cubicity
         protected override void Initialize()
         {
             MediaPlayer.IsRepeating = true;
+            MediaPlayer.MediaStateChanged += MediaStateChanged;
 
             spritebatch = new SpriteBatch(GraphicsDevice);
 
@@ -314,6 +316,18 @@ namespace Cubicity
         static void SetScale()
         {
             spriteScale = Matrix.CreateScale(widthScale, heightScale, 1);
+        }
+
+        /// <summary>
+        /// MonoGame's song streamer keeps one flag for all songs that a song's end has been read. A song stopped or paused
+        /// after its end was read and before its sound ended leaves the flag set, and the next song is then given no sound past
+        /// its first second, where its clock stops. So it is cleared whenever the music starts, pauses or stops; a song that
+        /// goes on sets it again when it next reads its end.
+        /// </summary>
+        static void MediaStateChanged(object sender, EventArgs e)
+        {
+            Type streamer = typeof(Song).Assembly.GetType("Microsoft.Xna.Framework.Audio.OggStreamer");
+            streamer.GetField("pendingFinish", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(streamer.GetProperty("Instance").GetValue(null), false);
         }
 
         protected override void OnExiting(Object sender, ExitingEventArgs args)
