@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using DrateDex;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 namespace Cubicity.Tests
@@ -41,6 +45,12 @@ namespace Cubicity.Tests
             Assert.True(GameRun.Play(typeof(LevelTests), "DropTheMagnetisedCube"));
         }
 
+        [Fact]
+        public void LevelSixtyWonAfterTheBossMusicLoopedPlaysTheEndingSongOnToTheCredits()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "WinLevelSixtyAfterItsMusicLooped"));
+        }
+
         /// <summary>Starts a level as Load level does: the screen before it goes, a GameState on the level comes.</summary>
         internal static IEnumerable<object> StartLevel(BaseGame game, int level)
         {
@@ -72,6 +82,33 @@ namespace Cubicity.Tests
             // The goal of level 1 is at (1500, 752) and 155 x 200 pixels; the floor's top is at 902 pixels.
             endCube.physicsBody.Position = new Vector2(16.2f, 8.5f);
             yield return GameRun.Until(() => gameState.CurrentLevel == 2, 10, "level 1 to be won");
+        }
+
+        static IEnumerable<object> WinLevelSixtyAfterItsMusicLooped(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return StartLevel(game, 60);
+            GameState gameState = game.Find<GameState>();
+            yield return GameRun.Until(() => (bool)gameState.Field("playedBossMusic"), 60, "the boss's music");
+            typeof(BigBoss).GetField("health", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gameState.Field("bigBoss"), 0f);
+            yield return GameRun.Until(() => gameState.CurrentState == GameState.GameStates.Winning, 10, "the boss to die");
+            // The ending stops the boss's music when the screen has faded out. MonoGame reads the 3 s music to its end a second
+            // into each loop, so the fade is held until the music has looped and is a second and a half into a loop.
+            Fade fade = (Fade)gameState.Field("fade");
+            fade.alphaSpeed = 0;
+            Stopwatch loop = null;
+            int endingStarts = 0;
+            MediaPlayer.ActiveSongChanged += delegate
+            {
+                loop = Stopwatch.StartNew();
+                if (MediaPlayer.Queue.ActiveSong.Name == "CUB_Trailer_002b")
+                    endingStarts++;
+            };
+            yield return GameRun.Until(() => loop != null && loop.ElapsedMilliseconds >= 1500, 10, "the boss's music to loop");
+            fade.alphaSpeed = 255 * 60;
+            yield return GameRun.Until(() => game.Find<Credits>() != null, 20, "the credits");
+            // The ending's song is played once through, not ended after a second and begun again.
+            Assert.Equal(1, endingStarts);
         }
 
         static IEnumerable<object> PullTheEndCube(BaseGame game)
