@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace Cubicity.Tests
@@ -9,6 +10,20 @@ namespace Cubicity.Tests
         public void TheGameShowsTheLogoThenTheMainMenuWhoseExitEndsIt()
         {
             Assert.False(GameRun.Play(typeof(StartTests), "ExitFromTheMainMenu"), "Exit did not end the game");
+        }
+
+        [Fact]
+        public void TheGameStartsWithADamagedSaveFile()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(GameRun.SaveFile));
+            File.WriteAllText(GameRun.SaveFile, "not a level\n");
+            Assert.True(GameRun.Play(typeof(StartTests), "ReachTheMainMenu"));
+            GameRun.ClearSave();
+        }
+
+        static IEnumerable<object> ReachTheMainMenu(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
         }
 
         static IEnumerable<object> ExitFromTheMainMenu(BaseGame game)

@@ -65,6 +65,7 @@ namespace Cubicity
         public static Thread loadingThread;
 
         bool pauseIt = true;
+        bool readSuccess = true;
         public BaseGame()
         {
             graphics = new GraphicsDeviceManager(this);
@@ -294,18 +295,17 @@ namespace Cubicity
             MediaPlayer.Volume = 0.65f;
             ReadData();
 
-            loadingThread = new Thread(new ThreadStart(LoadGame));
-            loadingThread.Start();
-
-            Thread loadingMenuThread = new Thread(new ThreadStart(LoadMenu));
-            loadingMenuThread.Start();
-
-
             achievementsManager = new AchievementsManager(spritebatch, Content);
 
 
 
             cursor = Content.Load<Texture2D>("Textures\\gui\\cursor");
+
+            loadingThread = new Thread(new ThreadStart(LoadGame));
+            loadingThread.Start();
+
+            Thread loadingMenuThread = new Thread(new ThreadStart(LoadMenu));
+            loadingMenuThread.Start();
 
             Viewport viewPort = GraphicsDevice.Viewport;
 
@@ -349,6 +349,8 @@ namespace Cubicity
             float timeDelta = (float)(gameTime.ElapsedGameTime.TotalSeconds);
             if (IsActive)
             {
+                if (!readSuccess)
+                    ReadData();
                 cursorAppearTimer += timeDelta;
                 if (MediaPlayer.State == MediaState.Paused)
                     MediaPlayer.Resume();
@@ -405,7 +407,7 @@ namespace Cubicity
         }
         public void ReadData()
         {
-            bool readSuccess = true;
+            readSuccess = true;
             if (device == null || !device.IsConnected)
             {
                 try
@@ -463,7 +465,7 @@ namespace Cubicity
                 catch
                 {
                     device = null;
-                    ReadData();
+                    readSuccess = false;
                 }
             }
             else
@@ -515,12 +517,9 @@ namespace Cubicity
                 catch
                 {
                     device = null;
-                    ReadData();
+                    readSuccess = false;
                 }
             }
-
-            if (!readSuccess)
-                ReadData();
         }
         
 
