@@ -28,6 +28,16 @@ namespace Cubicity.Tests
         }
 
         [Fact]
+        public void ALevelWonWhileTheSaveFileCannotBeWrittenIsSavedOnceItCan()
+        {
+            GameRun.ClearSave();
+            // A folder where the save file should be: it cannot be opened until the folder goes.
+            Directory.CreateDirectory(GameRun.SaveFile);
+            Assert.True(GameRun.Play(typeof(LevelTests), "WinLevelOneWhileTheSaveIsBlocked"));
+            Assert.Equal("2", File.ReadLines(GameRun.SaveFile).First());
+        }
+
+        [Fact]
         public void TheMagnetPullsTheCubeItIsCastAtToThePlayer()
         {
             Assert.True(GameRun.Play(typeof(LevelTests), "PullTheEndCube"));
@@ -82,6 +92,16 @@ namespace Cubicity.Tests
             // The goal of level 1 is at (1500, 752) and 155 x 200 pixels; the floor's top is at 902 pixels.
             endCube.physicsBody.Position = new Vector2(16.2f, 8.5f);
             yield return GameRun.Until(() => gameState.CurrentLevel == 2, 10, "level 1 to be won");
+        }
+
+        static IEnumerable<object> WinLevelOneWhileTheSaveIsBlocked(BaseGame game)
+        {
+            // This is the game's process: the save folder is the one that the test's process handed it.
+            string saveFile = Path.Combine(System.Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Cubicity", "data", "data.BAC");
+            yield return WinLevelOne(game);
+            yield return GameRun.Frames(10);
+            Directory.Delete(saveFile);
+            yield return GameRun.Until(() => File.Exists(saveFile), 5, "the level to be saved");
         }
 
         static IEnumerable<object> WinLevelSixtyAfterItsMusicLooped(BaseGame game)

@@ -51,6 +51,7 @@ namespace Cubicity
         private TutorialStages currentStage = TutorialStages.StepOne;
         int currentLevel = 5;
         GameStates currentState = GameStates.Loading;
+        GameStates stateBeforeControllerDced;
         List<int> framesRate = new List<int>();
         Texture2D lines;
         bool addedBigBossLevelIdea = false;
@@ -199,6 +200,7 @@ namespace Cubicity
             fade.CurrentState = Fade.FadeStates.In;
             pauseMenu = new PauseMenu(Game);
             Game.Components.Add(pauseMenu);
+            Game.Components.Remove(pauseMenu);
             #region Scale settings
             aTexture = new ATexture(Game, spriteBatch, targetResolution.X, targetResolution.Y, Game.Content);
             #endregion
@@ -341,12 +343,11 @@ namespace Cubicity
             base.LoadContent();
             sign.Load();
             AddScenes();
-            //Game is loaded 
-            loading = 100;
-            Game.Components.Remove(pauseMenu);
             PlayMusic();
             AddTips();
             AddSeamusIdeas();
+            //Game is loaded 
+            loading = 100;
         }
         private void AddDemoScene()
         {
@@ -710,6 +711,11 @@ namespace Cubicity
             }
             #endregion
             fade.Update(ref timeDelta);
+            if (saveAchievedLevelAgain)
+            {
+                saveAchievedLevelAgain = false;
+                SaveAchievedLevel();
+            }
             #region Pausing
             if (!Loaded || pauseMenu.Paused || endOfDemoWindow.Paused) return;
             //Pausing
@@ -717,7 +723,7 @@ namespace Cubicity
             {
                 MachineGun.StopPoolAnimation();
                 if (BaseGame.EnableSFX)
-                    menuChoosing.CreateInstance().Play();
+                    menuChoosing.Play();
                 pauseMenu.Paused = true;
                 if (MediaPlayer.State == MediaState.Playing)
                     MediaPlayer.Pause();
@@ -789,7 +795,7 @@ namespace Cubicity
                 {
                     if (controller.ButtonPressed(Buttons.A, i) || controller.ButtonPressed(Buttons.B, i) || controller.ButtonPressed(Buttons.Y, i) || controller.ButtonPressed(Buttons.X, i) || controller.ButtonPressed(Buttons.Start, i))
                     {
-                        currentState = GameStates.Playing;
+                        currentState = stateBeforeControllerDced;
                         BaseGame.currentController = i;
                         Game.Components.Remove(noControllerMenu);
                         break;
@@ -797,7 +803,7 @@ namespace Cubicity
                 }
                 if (AKeyboard.KeyPressedFrame(Keys.Enter))
                 {
-                    currentState = GameStates.Playing;
+                    currentState = stateBeforeControllerDced;
                     BaseGame.options[2] = false;
                     Game.Components.Remove(noControllerMenu);
                 }
@@ -849,6 +855,7 @@ namespace Cubicity
                 text.Add("Controller disconnected,Press");
                 text.Add("any button to continue or reconnect");
                 text.Add("or enter to use mouse");
+                stateBeforeControllerDced = currentState;
                 currentState = GameStates.ControllerDced;
                 noControllerMenu = new NotificationWindow(Game, text);
                 Game.Components.Add(noControllerMenu);
@@ -965,6 +972,7 @@ namespace Cubicity
         }
 
         #region Saving system
+        bool saveAchievedLevelAgain = false;
         public void SaveAchievedLevel()
         {
             if (currentLevel < BaseGame.achievedLevel)
@@ -982,7 +990,9 @@ namespace Cubicity
                         }, null);
                 }
                 catch
-                {}
+                {
+                    saveAchievedLevelAgain = true;
+                }
             }
             else
             {
@@ -991,7 +1001,10 @@ namespace Cubicity
                     BaseGame.device.BeginOpenContainer("data", SaveDataToConnectedDevice, null);
                 }
                 catch
-                {}
+                {
+                    BaseGame.device = null;
+                    saveAchievedLevelAgain = true;
+                }
             }
         }
 
