@@ -692,14 +692,14 @@ namespace Cubicity
                 }
 
                 if (speed > Player.minimumSpeed)
-                    speed -= 150f;
+                    speed = Math.Max(speed - 150f, Player.minimumSpeed);
                 else
                     speed = Player.minimumSpeed;
 
                 if (gettingDownSpeed > Player.minimumGettingDownSpeed)
-                    gettingDownSpeed -= Player.minimumGettingDownSpeed;
+                    gettingDownSpeed = Math.Max(gettingDownSpeed - Player.minimumGettingDownSpeed, Player.minimumGettingDownSpeed);
                 else
-                    gettingDownSpeed = Player.minimumSpeed;
+                    gettingDownSpeed = Player.minimumGettingDownSpeed;
             }
             else
             {
@@ -1134,6 +1134,7 @@ namespace Cubicity
                     dir.Normalize();
                     ADebug.AddString("Dir " + dir);
                     aimingSavedFraction = 1;
+                    objectWasHitWithMe = null;
                     world.RayCast(aimingRayTest, ConvertUnits.ToSimUnits(ref arm.position), ConvertUnits.ToSimUnits(arm.position + dir * 2000));
                     if (objectWasHitWithMe != null)
                     {
@@ -1270,11 +1271,9 @@ namespace Cubicity
                         }
                         dir.Normalize();
                         mergerPullets[i].Activate(start + dir * 75, dir);
-                        SoundEffectInstance a = firingMergeEffect.CreateInstance();
-                        a.Volume = 0.75f;
                         if (BaseGame.EnableSFX)
                         {
-                            a.Play();
+                            firingMergeEffect.Play(0.75f, 0, 0);
                         }
                         break;
                     }
@@ -1330,11 +1329,9 @@ namespace Cubicity
                         }
                         dir.Normalize();
                         portalBullets[i].Activate(start + dir * 75, dir);
-                        SoundEffectInstance a = firingPortalEffect.CreateInstance();
-                        a.Volume = 0.5f;
                         if (BaseGame.EnableSFX)
                         {
-                            a.Play();
+                            firingPortalEffect.Play(0.5f, 0, 0);
                         }
                         break;
                     }
@@ -1371,11 +1368,9 @@ namespace Cubicity
                         }
                         dir.Normalize();
                         magnetisePullets[i].Activate(start + dir * 100, dir);
-                        SoundEffectInstance a = firingMagnetiseEffect.CreateInstance();
-                        a.Volume = 0.95f;
                         if (BaseGame.EnableSFX)
                         {
-                            a.Play();
+                            firingMagnetiseEffect.Play(0.95f, 0, 0);
                         }
                         break;
                     }
@@ -1786,7 +1781,7 @@ namespace Cubicity
 
                 if (BaseGame.EnableSFX)
                 {
-                    selectWeapon.CreateInstance().Play();
+                    selectWeapon.Play();
                 }
             }
         }
@@ -1839,6 +1834,7 @@ namespace Cubicity
             if (objectsManager.SelectedGameObject != null)
             {
                 aimingSavedFraction = 1;
+                hittedObject = false;
                 objectToCheckAgainst = objectsManager.SelectedGameObject;
                 world.RayCast(aimingRayTest, ConvertUnits.ToSimUnits(ref arm.position), objectToCheckAgainst.PhysicalPosition);
                 if (!hittedObject)
@@ -2337,11 +2333,9 @@ namespace Cubicity
                             Vector2 dir = desiredHandPos - start;
                             dir.Normalize();
                             portalBullets[i].Activate(start + dir * 75, dir);
-                            SoundEffectInstance a = firingPortalEffect.CreateInstance();
-                            a.Volume = 0.5f;
                             if (BaseGame.EnableSFX)
                             {
-                                a.Play();
+                                firingPortalEffect.Play(0.5f, 0, 0);
                             }
                             break;
                         }
@@ -2362,11 +2356,9 @@ namespace Cubicity
                             Vector2 dir = desiredHandPos - start;
                             dir.Normalize();
                             mergerPullets[i].Activate(start + dir * 100, dir);
-                            SoundEffectInstance a = firingMergeEffect.CreateInstance();
-                            a.Volume = 0.75f;
                             if (BaseGame.EnableSFX)
                             {
-                                a.Play();
+                                firingMergeEffect.Play(0.75f, 0, 0);
                             }
                             break;
                         }
@@ -2392,11 +2384,9 @@ namespace Cubicity
                             Vector2 dir = desiredHandPos - start;
                             dir.Normalize();
                             magnetisePullets[i].Activate(start + dir * 100, dir);
-                            SoundEffectInstance a = firingMagnetiseEffect.CreateInstance();
-                            a.Volume = 0.95f;
                             if (BaseGame.EnableSFX)
                             {
-                                a.Play();
+                                firingMagnetiseEffect.Play(0.95f, 0, 0);
                             }
                             break;
                         }
