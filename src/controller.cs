@@ -52,7 +52,7 @@ namespace DrateDex
         {
             for (int i = 0; i < 4; i++)
             {
-                if (state[i].IsButtonUp(button))
+                if (connected[i] && state[i].IsButtonUp(button))
                 {
                     return true;
                 }

@@ -78,7 +78,7 @@ namespace Cubicity
 
         public static bool GetNextBotObject
         {
-            get { return controller.ButtonPressedFrame(Buttons.DPadRight, BaseGame.currentController); }
+            get { return controller.ButtonPressedFrame(Buttons.DPadDown, BaseGame.currentController); }
         }
 
         public static bool GetNextRightObject

@@ -87,6 +87,7 @@ namespace Cubicity
 
                     if (testFixture == null || testFixture.Body != bodyCollidedWith)
                     {
+                        tryingTimes = 0;
                         return;
                     }
                     normals = -normals;
@@ -94,6 +95,10 @@ namespace Cubicity
                 ADebug.AddString("normal " + normals);
 
                 ActivatePortalTwoCheckConditions(position, normals, layer, bodyCollidedWith);
+            }
+            else
+            {
+                tryingTimes = 0;
             }
         }
 
@@ -120,6 +125,7 @@ namespace Cubicity
 
             if (!isSpecialObstacle && test2Fixture.Body != LevelManager.Me.LevelBody && test2Fixture.Body.UserData != null && test2Fixture.Body.UserData.GetType() == typeof(string) && (string)test2Fixture.Body.UserData != "Border")
             {
+                tryingTimes = 0;
                 return;
             }
 
