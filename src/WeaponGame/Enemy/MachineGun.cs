@@ -23,6 +23,7 @@ namespace Cubicity
 		float timer;
 		private const float bulletsRespawnTime = 0.1f;
 		public static SoundEffectInstance machineGunLoop;
+		static int firingGuns; // the guns for which the shared loop plays
 		private SoundEffectInstance machineGunTail;
 		#endregion
 		int activeBullets;
@@ -62,7 +63,9 @@ namespace Cubicity
 				bullets.Add(bullet);
 			}
 			
-			machineGunLoop = contentManager.Load<SoundEffect>("Sounds\\effects\\CUB_SFX_MachineGunLoop_001").CreateInstance();
+			if (machineGunLoop == null || machineGunLoop.IsDisposed)
+				machineGunLoop = contentManager.Load<SoundEffect>("Sounds\\effects\\CUB_SFX_MachineGunLoop_001").CreateInstance();
+			firingGuns = 0;
 			machineGunLoop.IsLooped = true;
 			machineGunLoop.Volume = 0.35f;
 			machineGunTail = contentManager.Load<SoundEffect>("Sounds\\effects\\CUB_SFX_MachineGunTail_001").CreateInstance();
@@ -104,7 +107,8 @@ namespace Cubicity
 			}
 			if (InPortal)
 			{
-				machineGunLoop.Stop();
+				if (active && --firingGuns == 0)
+					machineGunLoop.Stop();
 				killed = true;
 			}
 			if (active)
@@ -121,7 +125,7 @@ namespace Cubicity
 					if (!active)
 					{
 						active = true;
-						if(BaseGame.EnableSFX)
+						if(firingGuns++ == 0 && BaseGame.EnableSFX)
 							machineGunLoop.Play();
 					}
 				}
@@ -130,7 +134,8 @@ namespace Cubicity
 					if (active)
 					{
 						active = false;
-						machineGunLoop.Stop(false);
+						if (--firingGuns == 0)
+							machineGunLoop.Stop(false);
 						if (BaseGame.EnableSFX)
 							machineGunTail.Play();
 					}
@@ -143,7 +148,7 @@ namespace Cubicity
 					if (!active)
 					{
 						active = true;
-						if (BaseGame.EnableSFX)
+						if (firingGuns++ == 0 && BaseGame.EnableSFX)
 							machineGunLoop.Play();
 					}
 				}
@@ -154,7 +159,8 @@ namespace Cubicity
 						active = false;
 						if (BaseGame.EnableSFX)
 							machineGunTail.Play();
-						machineGunLoop.Stop(false);
+						if (--firingGuns == 0)
+							machineGunLoop.Stop(false);
 					}
 				}
 			}
@@ -173,7 +179,7 @@ namespace Cubicity
 						dir /= 2;
 						bullets[k].Activate(startPos, dir);
 						i++;
-						bulletsOffset = -bulletsOffset;
+						bulletsOffset.X = -bulletsOffset.X;
 						if (i == 2)
 						{
 							break;
@@ -198,7 +204,8 @@ namespace Cubicity
 			
 			if (fixtureB.Body.IsBullet && fixtureB.Body.Mass == EnemiesManager.EnemiesBulletsMass)
 			{
-				machineGunLoop.Stop();
+				if (active && !killed && --firingGuns == 0)
+					machineGunLoop.Stop();
 				killed = true;
 				physicsBody.IgnoreGravity = false;
 				physicsBody.ResetDynamics();
