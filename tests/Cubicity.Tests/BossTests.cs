@@ -13,6 +13,28 @@ namespace Cubicity.Tests
             Assert.True(GameRun.Play(typeof(BossTests), "ShootAtThePlayer"));
         }
 
+        [Fact]
+        public void TheBossesRocketLauncherBodyTurnsAsItIsPlaced()
+        {
+            Assert.True(GameRun.Play(typeof(BossTests), "TurnTheRocketLauncher"));
+        }
+
+        static IEnumerable<object> TurnTheRocketLauncher(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return LevelTests.StartLevel(game, 60);
+            BigBoss boss = (BigBoss)game.Find<GameState>().Field("bigBoss");
+            BossRocketLauncher launcher = (BossRocketLauncher)boss.Field("rocketShooter");
+            // Placed from afar as the boss comes in, the body takes the launcher's new turn.
+            yield return GameRun.Until(() => boss.CurrentState == BigBoss.States.Entering && launcher.position != Vector2.Zero, 60, "the boss to come in");
+            Assert.Equal(launcher.rotation, launcher.Body.Rotation, 3);
+            yield return GameRun.Until(() => boss.CurrentState == BigBoss.States.ShootingBullets, 60, "the boss to stop");
+            yield return GameRun.Frames(5);
+            // Turned where it stands, it turns.
+            launcher.SetTransform(launcher.position, launcher.rotation + 0.5f);
+            Assert.Equal(launcher.rotation + 0.5f, launcher.Body.Rotation, 3);
+        }
+
         static IEnumerable<object> ShootAtThePlayer(BaseGame game)
         {
             yield return GameRun.MainMenu(game);

@@ -110,7 +110,7 @@ namespace Cubicity
             if (this.position == position)
             {
                 if (body.Position != ConvertUnits.ToSimUnits(position) ||
-                    rotation != body.Rotation)
+                    rot != body.Rotation)
                 {
                     Vector2 simPosition = ConvertUnits.ToSimUnits(position);
                     body.SetTransformIgnoreContacts(ref simPosition, rot);
@@ -121,7 +121,7 @@ namespace Cubicity
                 if (Vector2.Distance(position, ConvertUnits.ToDisplayUnits(body.Position)) > 150)
                 {
                     Vector2 simPosition = ConvertUnits.ToSimUnits(position);
-                    body.SetTransformIgnoreContacts(ref simPosition, rotation);
+                    body.SetTransformIgnoreContacts(ref simPosition, rot);
                     this.position = position;
                     rotation = rot;
                     visualPositionWasSet = true;
