@@ -324,7 +324,7 @@ namespace Cubicity
                                         bullets[i].position,
                                         ConvertUnits.ToDisplayUnits(player.BulletsCollisionBody.Position),
                                         bullets[i].rotation,
-                                        timeToChangeDir * timeDelta);
+                                        3f * timeDelta);
 
                                     Vector2 r = RotationClass.RotToVector(bullets[i].rotation);
                                     bullets[i].ChangeDir(r / 2);
@@ -431,6 +431,7 @@ namespace Cubicity
                         ConvertUnits.ToSimUnits(laserTexture.position + dir * 2000));
 
                     laserTexture.Width = (int)Vector2.Distance(contactPoint, laserTexture.position) + 15;
+                    savedFraction = 1;
                     laserTexture.Draw();
                 }
             }
