@@ -237,7 +237,7 @@ namespace Cubicity
 						enemies[i].physicsBody.Position = ConvertUnits.ToSimUnits(CalculatedPos);
 						enemies[i].physicsBody.Rotation = calculatedRot;
 						enemies[i].physicsBody.LinearVelocity = RotationClass.RotateVector(enemies[i].physicsBody.LinearVelocity, PortalOpenned.rotation - PortalIAmIn.rotation + (float)Math.PI);
-						enemies[i].physicsBody.LinearVelocity.Normalize();
+						enemies[i].physicsBody.LinearVelocity = Vector2.Normalize(enemies[i].physicsBody.LinearVelocity);
 						enemies[i].physicsBody.RestoreCollisionWith(PortalIAmIn.BodyIamOn);
 						enemies[i].objectGettingOutOfPortal = false;
 

@@ -681,7 +681,7 @@ namespace Cubicity
                             objects[i].physicsBody.Position = ConvertUnits.ToSimUnits(savedPos);
                             objects[i].physicsBody.Rotation = angle;
                             objects[i].physicsBody.LinearVelocity = RotationClass.RotateVector(objects[i].physicsBody.LinearVelocity, (intendedPortal.rotation - portal.rotation) + MathHelper.Pi);
-                            objects[i].physicsBody.LinearVelocity.Normalize();
+                            objects[i].physicsBody.LinearVelocity = Vector2.Normalize(objects[i].physicsBody.LinearVelocity);
 
 
                             objects[i].physicsBody.RestoreCollisionWith(portal.BodyIamOn);
@@ -827,7 +827,7 @@ namespace Cubicity
                     }
                 }
             }
-            if (playerInStencil)
+            if (playerInStencil && !objectsInStencil)
             {
 
                 for (int i = 0; i < objects.Count; i++)
@@ -839,7 +839,7 @@ namespace Cubicity
                 }
 
             }
-            else
+            else if (!playerInStencil)
             {
 
 
