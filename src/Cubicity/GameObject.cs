@@ -542,7 +542,8 @@ namespace Cubicity
 
                     physicsBody.ApplyForce(posRelativeToPlane * 50f);
 
-                    savedDrawingLayer = this.DrawingLayer;
+                    if (this.DrawingLayer != this.PlaneIamOn.DrawingLayer - 0.01f)
+                        savedDrawingLayer = this.DrawingLayer;
 
                     this.DrawingLayer = this.PlaneIamOn.DrawingLayer - 0.01f;
                 }
@@ -646,7 +647,7 @@ namespace Cubicity
                         if (Portals[this.portalIndexGoingInsideIt].Normal.X != 0)
                         {
                             if (savedDirection.X < 0.5f)
-                                this.savedDirection.X = 0.5f * -Portals[portalIndexGoingInsideIt].Normal.Y;
+                                this.savedDirection.X = 0.5f * -Portals[portalIndexGoingInsideIt].Normal.X;
                         }
                         else
                         {
