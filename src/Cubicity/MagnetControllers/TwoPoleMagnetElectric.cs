@@ -323,7 +323,7 @@ namespace Cubicity
                 }
                 if (portalPole)
                 {
-                    ObjectWillMoveToMagnet.GoToPosition((leftPortalPole.Position + rightPortalPole.Position) / 2f, world, savedObjectState, this);
+                    ObjectWillMoveToMagnet.GoToPosition(leftPortalPole.Active && rightPortalPole.Active ? (leftPortalPole.Position + rightPortalPole.Position) / 2f : pole.Position, world, savedObjectState, this);
                 }
                 else
                 {
@@ -359,6 +359,7 @@ namespace Cubicity
                     {
                         savedFraction = 1;
                         MagnetHitTheObjectThisFrame = false;
+                        contactPoint = ConvertUnits.ToSimUnits(rightPole.range);
                         rightPole.RaycastToCheckObject(polesRayTest);
                         float distance = Microsoft.Xna.Framework.Vector2.Distance(ConvertUnits.ToDisplayUnits(contactPoint), rightPole.Position);
                         rightPole.SourceWidth = (int)(distance) + 20;
@@ -367,6 +368,7 @@ namespace Cubicity
                         bool collidedWithRight = MagnetHitTheObjectThisFrame;
                         savedFraction = 1;
                         MagnetHitTheObjectThisFrame = false;
+                        contactPoint = ConvertUnits.ToSimUnits(leftPole.range);
                         leftPole.RaycastToCheckObject(polesRayTest);
                         distance = Microsoft.Xna.Framework.Vector2.Distance(ConvertUnits.ToDisplayUnits(contactPoint), leftPole.Position);
                         leftPole.SourceWidth = (int)(distance) + 20;
@@ -409,15 +411,17 @@ namespace Cubicity
                      {
                          savedFraction = 1;
                          MagnetHitTheObjectThisFrame = false;
+                         contactPoint = ConvertUnits.ToSimUnits(rightPortalPole.range);
                          rightPortalPole.RaycastToCheckObject(polesRayTest);
                          distance = Microsoft.Xna.Framework.Vector2.Distance(ConvertUnits.ToDisplayUnits(contactPoint), rightPortalPole.Position);
                          rightPortalPole.SourceWidth = (int)(distance);
                      }
-                     bool collidedWithRight = MagnetHitTheObjectThisFrame;
+                     bool collidedWithRight = rightPortalPole.Active && MagnetHitTheObjectThisFrame;
                      if (leftPortalPole.Active)
                      {
                          savedFraction = 1;
                          MagnetHitTheObjectThisFrame = false;
+                         contactPoint = ConvertUnits.ToSimUnits(leftPortalPole.range);
                          leftPortalPole.RaycastToCheckObject(polesRayTest);
                          distance = Microsoft.Xna.Framework.Vector2.Distance(ConvertUnits.ToDisplayUnits(contactPoint), leftPortalPole.Position);
                          leftPortalPole.SourceWidth = (int)(distance);
