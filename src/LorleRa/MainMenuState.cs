@@ -108,7 +108,7 @@ namespace Cubicity
                     syncingTimer += elapsed;
                     if (syncingTimer >= 0.1f)
                     {
-                        if (BaseGame.EnableSFX && BaseGame.videoPlayer.CurrentState != SeeSharp.Xna.Video.VideoState.Stopped)
+                        if (BaseGame.videoPlayer.CurrentState != SeeSharp.Xna.Video.VideoState.Stopped)
                         {
                             MediaPlayer.Play(videoSong);
                             MediaPlayer.IsRepeating = false;
