@@ -103,6 +103,7 @@ namespace DrateDex
                     outThenInState = FadeStates.Out;
                     color.A = 0;
                 }
+                currentAlpha = color.A;
             }
         }
 
