@@ -106,7 +106,7 @@ namespace Cubicity
                         || controller.ButtonPressedFrame(Buttons.LeftThumbstickLeft, i))
                     {
                         choosed = (choosed - 1) % (menuChoices.Length);
-                        if (choosed < 0)
+                        if (choosed < 0 || choosed >= levelAchieved)
                             choosed = levelAchieved - 1;
                         if (BaseGame.EnableSFX)
                         {
@@ -118,7 +118,7 @@ namespace Cubicity
                     else if (controller.ButtonPressedFrame(Buttons.DPadDown, i)
                         || controller.ButtonPressedFrame(Buttons.LeftThumbstickDown, i))
                     {
-                        if (choosed + halfChoices < levelAchieved && choosed + halfChoices != (choices - 1))
+                        if (choosed + halfChoices < levelAchieved && choosed + halfChoices <= (choices - 1))
                             choosed = choosed + halfChoices;
                         else choosed = BaseGame.levelsPerWorld;
 
@@ -341,7 +341,7 @@ namespace Cubicity
                     {
                         this.aTexture.Draw(this.cubeTex, i * 180 - 650, 500, Color.Gray);
 
-                        this.aText.Draw(menuChoices[i], new Vector2(i * 180 - 575, 580), Color.Gray);
+                        this.aText.Draw(menuChoices[i], new Vector2(i * 180 - 565, 580), Color.Gray);
                     }
                 }
                 this.DrawButton(this.back, new Vector2(900, 800), 50, 50, BaseGame.levelsPerWorld,
