@@ -339,7 +339,7 @@ namespace Cubicity
             {
                 for (int i = 0; i < optionsChoices.Count; i++)
                 {
-                    if (i < 2)
+                    if (i < 3)
                     {
 
                         if (!choices[i])
