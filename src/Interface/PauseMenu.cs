@@ -104,7 +104,7 @@ namespace Cubicity
                     }
 
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
 
                 if (controller.ButtonPressedFrame(Buttons.DPadUp) || controller.ButtonPressedFrame(Buttons.LeftThumbstickUp))
@@ -120,13 +120,13 @@ namespace Cubicity
                     }
 
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
 
                 if (controller.ButtonPressedFrame(Buttons.A, BaseGame.currentController))
                 {
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
 
                     if (choosed == 0)
                     {
@@ -199,7 +199,7 @@ namespace Cubicity
                 if (AMouse.LeftButtonFrame() && choosed != -1)
                 {
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
 
                     if (choosed == 0)
                     {

@@ -182,7 +182,7 @@ namespace Cubicity
 
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
                     }
 
@@ -205,7 +205,7 @@ namespace Cubicity
 
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
                     }
 
@@ -213,7 +213,7 @@ namespace Cubicity
                     {
                         if (BaseGame.EnableSFX)
                         {
-                            menuChoosing.CreateInstance().Play();
+                            menuChoosing.Play();
                         }
 
                         if (choosed == 0)
@@ -282,7 +282,7 @@ namespace Cubicity
                 {
                     if (BaseGame.EnableSFX)
                     {
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                     }
 
                     if (choosed == 0)

@@ -107,7 +107,7 @@ namespace Cubicity
                     choosed++;
                     choosed %= optionsChoices.Count;
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.DPadUp) ||
                    controller.ButtonPressedFrame(Buttons.LeftThumbstickUp))
@@ -117,13 +117,13 @@ namespace Cubicity
                     if (choosed < 0)
                         choosed = optionsChoices.Count - 1;
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
 
                 if (controller.ButtonPressedFrame(Buttons.A))
                 {
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                     if (choosed < 3)
                     {
                         choices[choosed] = !choices[choosed];
@@ -168,7 +168,7 @@ namespace Cubicity
                 if (controller.ButtonPressedFrame(Buttons.B))
                 {
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                     Exit();
                 }
             }
@@ -177,7 +177,7 @@ namespace Cubicity
                 if (AMouse.LeftButtonFrame() && choosed != -1)
                 {
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                     if (choosed < 3)
                     {
                         choices[choosed] = !choices[choosed];

@@ -64,7 +64,7 @@ namespace Cubicity
                     if (Game.Components.Contains(gameComponentToBackTo)==false)
                         Game.Components.Add(gameComponentToBackTo);
                     if(BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                 }
             }
             //  if player press an escape, or mouse left click is over back button then back to options screen
@@ -75,7 +75,7 @@ namespace Cubicity
                 if (Game.Components.Contains(gameComponentToBackTo)==false)
                     Game.Components.Add(gameComponentToBackTo);
                 if (BaseGame.EnableSFX)
-                    menuChoosing.CreateInstance().Play();
+                    menuChoosing.Play();
             }
             base.Update(gameTime);
         }

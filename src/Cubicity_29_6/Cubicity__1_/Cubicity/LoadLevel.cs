@@ -68,7 +68,7 @@ namespace Cubicity
                     {
                         if (BaseGame.EnableSFX)
                         {
-                            menuChoosing.CreateInstance().Play();
+                            menuChoosing.Play();
                         }
                         if (choosed == BaseGame.levelsPerWorld)
                         {
@@ -97,7 +97,7 @@ namespace Cubicity
                             choosed = (choosed + 1) % (menuChoices.Length);
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
                         break;
                     }
@@ -110,7 +110,7 @@ namespace Cubicity
                             choosed = levelAchieved - 1;
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
                         break;
                     }
@@ -124,7 +124,7 @@ namespace Cubicity
 
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
                         break;
                     }
@@ -138,7 +138,7 @@ namespace Cubicity
 
                         if (BaseGame.EnableSFX)
                         {
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                         }
 
                         break;
@@ -153,7 +153,7 @@ namespace Cubicity
 
                         if (BaseGame.EnableSFX)
                         {
-                            menuChoosing.CreateInstance().Play();
+                            menuChoosing.Play();
                         }
                         break;
                     }
@@ -166,7 +166,7 @@ namespace Cubicity
                 {
                     if (BaseGame.EnableSFX)
                     {
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                     }
 
                     if (choosed == BaseGame.levelsPerWorld)
