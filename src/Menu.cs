@@ -60,7 +60,8 @@ namespace Cubicity
             appear = true;
             title = Achievements.AchievementsTitles[(int)currentAchievement];
             alpha = 0;
-            soundEffect.Play();
+            if (BaseGame.EnableSFX)
+                soundEffect.Play();
 
             color = Color.White * alpha;
         }

@@ -49,7 +49,10 @@ namespace Cubicity
             }
             else
             {
-                soundEffect.Play();
+                if (BaseGame.EnableSFX)
+                {
+                    soundEffect.Play();
+                }
                 sentenceOne = true;
                 appearTimer = 0;
                 appear = true;
