@@ -30,12 +30,13 @@ namespace Cubicity
         public NotificationWindow(Game game)
             : base(game)
         {
-
+            text = new List<string>();
         }
 
         protected override void LoadContent()
         {
             spriteBatch = new SpriteBatch(GraphicsDevice);
+            Game.Components.ComponentRemoved += ComponentRemoved;
             aTexture = new ATexture(Game, spriteBatch, 1920, 1080, Game.Content);
             aText = new AText(Game.Content, "Text\\menufont",
                 spriteBatch);
@@ -46,6 +47,16 @@ namespace Cubicity
 
             spriteScale = Matrix.CreateScale(xScale, yScale, 1);
             base.LoadContent();
+        }
+
+        // The window is shown once: its sprite batch goes when it is taken off the components, by itself or by its game state.
+        private void ComponentRemoved(object sender, GameComponentCollectionEventArgs e)
+        {
+            if (e.GameComponent == this)
+            {
+                Game.Components.ComponentRemoved -= ComponentRemoved;
+                spriteBatch.Dispose();
+            }
         }
 
         public override void Update(GameTime gameTime)
