@@ -96,6 +96,7 @@ namespace DrateDex
 					Animations.RemoveAt(i);
 					AnimationsPaths.RemoveAt(i);
 					AnimationsNames.RemoveAt(i);
+					i--;
 				}
 			}
 		}

@@ -112,6 +112,9 @@ namespace DrateDex
                                 if (!this.Continue)
                                 {
                                     Active = false;
+                                    //Stay on the last texture
+                                    currentColumn--;
+                                    currentRow = rowNumber - 1;
                                 }
                                 else
                                 {
@@ -123,7 +126,7 @@ namespace DrateDex
                         }
 
                         //Passed the last texture of the sheet
-                        if (currentColumn * columnsNumber + currentRow == texturesNumber && Continue)
+                        if (currentColumn * rowNumber + currentRow == texturesNumber && Continue)
                         {
                             ResetFrames();
                         }
@@ -141,7 +144,8 @@ namespace DrateDex
             currentRow = row;
             currentColumn = column;
 
-            Update(new GameTime());
+            SourceX = rowWidth * currentRow;
+            SourceY = columnHeight * currentColumn;
         }
         void ResetFrames()
         {

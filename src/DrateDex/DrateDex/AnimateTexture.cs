@@ -98,6 +98,9 @@ namespace DrateDex
                         if (!Continue)
                         {
                             playAnimation = false;
+                            //stay on the last sprite
+                            currentRow = (texturesNumber - 1) % rowNumber;
+                            currentColumn = (texturesNumber - 1) / rowNumber;
                         }
                         else
                         {

@@ -95,6 +95,7 @@ namespace DrateDex
                 {
                     Animations.RemoveAt(i);
                     AnimationsNames.RemoveAt(i);
+                    i--;
                 }
             }
         }
