@@ -175,7 +175,7 @@ namespace DrateDex
             int xCord = (int)ConvertUnits.ToDisplayUnits(body.Position.X);
             int yCord = (int)ConvertUnits.ToDisplayUnits(body.Position.Y);
 
-            SprteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(texture.Width / 2, texture.Height / 2), SpriteEffects.None, layer);
+            SprteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(width / 2, height / 2), SpriteEffects.None, layer);
         }
       
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, int width, int height, float layer, Vector2 origin)
