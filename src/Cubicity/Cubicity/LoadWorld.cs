@@ -74,7 +74,7 @@ namespace Cubicity
                     if (choosed < worldAchieved - 1)
                         choosed = ((choosed + 1) % worldAchieved);
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.DPadLeft) || controller.ButtonPressedFrame(Buttons.LeftThumbstickLeft))
                 {
@@ -87,20 +87,20 @@ namespace Cubicity
                             choosed = worldAchieved - 1;
                     }
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.DPadDown) || controller.ButtonPressedFrame(Buttons.LeftThumbstickDown))
                 {
                     choosed = 5;
                     if (BaseGame.EnableSFX)
-                        menuMoving.CreateInstance().Play();
+                        menuMoving.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.DPadUp) || controller.ButtonPressedFrame(Buttons.LeftThumbstickUp))
                     if (choosed == 5)
                     {
                         choosed = 0;
                         if (BaseGame.EnableSFX)
-                            menuMoving.CreateInstance().Play();
+                            menuMoving.Play();
                     }
                 if (controller.ButtonPressedFrame(Buttons.A))
                 {
@@ -119,7 +119,7 @@ namespace Cubicity
                         Game.Components.Add(x);
                     }
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.B))
                 {
@@ -128,7 +128,7 @@ namespace Cubicity
                     Game.Components.Remove(this);
                     Game.Components.Add(x);
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                 }
                 #endregion
             }
@@ -153,7 +153,7 @@ namespace Cubicity
                             Game.Components.Add(x);
                         }
                         if (BaseGame.EnableSFX)
-                            menuChoosing.CreateInstance().Play();
+                            menuChoosing.Play();
                     }
                 #endregion
             }

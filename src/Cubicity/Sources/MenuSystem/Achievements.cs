@@ -155,7 +155,7 @@ namespace Cubicity
                     if (Game.Components.Contains(gameComponentToBackTo) == false)
                         Game.Components.Add(gameComponentToBackTo);
                     if (BaseGame.EnableSFX)
-                        menuChoosing.CreateInstance().Play();
+                        menuChoosing.Play();
                 }
                 for (int i = 0; i < 4; i++)
                 {
@@ -181,7 +181,7 @@ namespace Cubicity
                 if (Game.Components.Contains(gameComponentToBackTo) == false)
                     Game.Components.Add(gameComponentToBackTo);
                 if (BaseGame.EnableSFX)
-                    menuChoosing.CreateInstance().Play();
+                    menuChoosing.Play();
             }
             base.Update(gameTime); 
         }
