@@ -91,12 +91,12 @@ namespace Cubicity
             else if (direction == Direction.Down)
             {
                 rotation = MathHelper.ToRadians(90);
-                target = magnetPosition + new Vector2(0, -1);
+                target = magnetPosition + new Vector2(0, 1);
             }
             else if (direction == Direction.Up)
             {
                 rotation = -MathHelper.ToRadians(90);
-                target = magnetPosition + new Vector2(0, 1);
+                target = magnetPosition + new Vector2(0, -1);
             }
             else
                 target = magnetPosition + new Vector2(1, 0);
@@ -176,7 +176,7 @@ namespace Cubicity
                     magnetElectric[i].Update(timeDelta);
                     if (magnetElectric[i].CurrentState == MagnetElectric.State.Nothing)
                     {
-                        if (direction == Direction.Right)
+                        if (direction == Direction.Right || direction == Direction.Up || direction == Direction.Down)
                         {
                             if (i == 0)
                                 magnetElectric[i].Used(magnetPosition, target, 15, 40);
@@ -199,7 +199,7 @@ namespace Cubicity
                         if (magnetElectric[i].GameObjectHoldedWithMagnet == null)
                         {
                             magnetElectric[i].CurrentState = MagnetElectric.State.Nothing;
-                            return;
+                            continue;
                         }
                         if (magnetElectric[i].GameObjectHoldedWithMagnet.CurrentState == GameObject.States.MovingToPlayer
                             || magnetElectric[i].GameObjectHoldedWithMagnet.CurrentState == GameObject.States.FollowingCompoundObject)
