@@ -56,6 +56,12 @@ namespace Cubicity.Tests
         }
 
         [Fact]
+        public void TheBottomDoorStandsUprightFromTheFirstFrame()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "LookAtTheBottomDoor"));
+        }
+
+        [Fact]
         public void LevelSixtyWonAfterTheBossMusicLoopedPlaysTheEndingSongOnToTheCredits()
         {
             Assert.True(GameRun.Play(typeof(LevelTests), "WinLevelSixtyAfterItsMusicLooped"));
@@ -102,6 +108,14 @@ namespace Cubicity.Tests
             yield return GameRun.Frames(10);
             Directory.Delete(saveFile);
             yield return GameRun.Until(() => File.Exists(saveFile), 5, "the level to be saved");
+        }
+
+        static IEnumerable<object> LookAtTheBottomDoor(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return StartLevel(game, 7);
+            Door door = ((List<Door>)game.Find<GameState>().Field("doorsManager").Field("doors"))[0];
+            Assert.Equal(MathHelper.Pi, ((FarseerPhysics.Dynamics.Body)door.Field("bottomDoorBody")).Rotation);
         }
 
         static IEnumerable<object> WinLevelSixtyAfterItsMusicLooped(BaseGame game)

@@ -79,7 +79,7 @@ namespace Cubicity {
 			bottomDoorBody = FarseerPhysics.Factories.BodyFactory.CreateRectangle(world, doorWidth, doorHeight, 1f);
 			bottomDoorBody.Position = startingBottomDoorPosition;
 			bottomDoorBody.BodyType = FarseerPhysics.Dynamics.BodyType.Kinematic;
-			bottomDoorBody.Rotation = .5f;
+			bottomDoorBody.Rotation = MathHelper.Pi;
 			bottomDoorBody.FixedRotation = true;
 			bottomDoorBody.IgnoreGravity = true;
 			bottomDoorBody.Mass = 500;
@@ -191,7 +191,7 @@ namespace Cubicity {
 						upperDoorBody.LinearVelocity = Vector2.Zero;
 				} else {
 					upperDoorBody.LinearVelocity = Vector2.Zero;
-					bottomDoorBody.SetTransform(startingBottomDoorPosition, 0f);
+					upperDoorBody.SetTransform(startingUpperDoorPosition, 0f);
 				}
 				if (startingBottomDoorPosition.Y - bottomDoorBody.Position.Y < 0) {
 					if (bottomDoorBody.LinearVelocity.Y > 0) {
