@@ -62,6 +62,12 @@ namespace Cubicity.Tests
         }
 
         [Fact]
+        public void TwoCubesLeavingThePlaneInOneFrameAreBothLetGo()
+        {
+            Assert.True(GameRun.Play(typeof(LevelTests), "TakeTwoCubesOffThePlane"));
+        }
+
+        [Fact]
         public void LevelSixtyWonAfterTheBossMusicLoopedPlaysTheEndingSongOnToTheCredits()
         {
             Assert.True(GameRun.Play(typeof(LevelTests), "WinLevelSixtyAfterItsMusicLooped"));
@@ -116,6 +122,24 @@ namespace Cubicity.Tests
             yield return StartLevel(game, 7);
             Door door = ((List<Door>)game.Find<GameState>().Field("doorsManager").Field("doors"))[0];
             Assert.Equal(MathHelper.Pi, ((FarseerPhysics.Dynamics.Body)door.Field("bottomDoorBody")).Rotation);
+        }
+
+        static IEnumerable<object> TakeTwoCubesOffThePlane(BaseGame game)
+        {
+            yield return GameRun.MainMenu(game);
+            yield return StartLevel(game, 6);
+            GameState gameState = game.Find<GameState>();
+            Plane plane = ((List<Plane>)gameState.Field("planeManager").Field("planes"))[0];
+            List<GameObject> cubes = ((ObjectsManager)gameState.Field("objectsManager")).Objects.GetRange(1, 2);
+            cubes[0].physicsBody.Position = plane.body.Position + new Vector2(-0.4f, -0.8f);
+            cubes[1].physicsBody.Position = plane.body.Position + new Vector2(0.4f, -0.8f);
+            yield return GameRun.Until(() => cubes.TrueForAll(cube => cube.CurrentState == GameObject.States.OnPlane), 5, "the cubes to ride the plane");
+            List<FarseerPhysics.Dynamics.Fixture> riders = (List<FarseerPhysics.Dynamics.Fixture>)plane.Field("bodiesInContact");
+            // Both are taken far from the plane at once, as a merged pair is.
+            cubes[0].physicsBody.Position = new Vector2(7, 8);
+            cubes[1].physicsBody.Position = new Vector2(8, 8);
+            yield return GameRun.Frames(1);
+            Assert.Empty(riders);
         }
 
         static IEnumerable<object> WinLevelSixtyAfterItsMusicLooped(BaseGame game)

@@ -143,7 +143,7 @@ namespace Cubicity
                 }
             }
 
-            for (int i = 0; i < bodiesInContact.Count; i++)
+            for (int i = bodiesInContact.Count - 1; i >= 0; i--)
             {
                 boundingBox = new AABB(
                     body.Position - new Vector2(2f, 2f),
@@ -152,8 +152,8 @@ namespace Cubicity
                 bodiesInContact[i].GetAABB(out contactorAABB, 0);
 
                 contactorAABB = new AABB(
-                    bodiesInContact[i].Body.Position - contactorAABB.LowerBound / 2,
-                    bodiesInContact[i].Body.Position + contactorAABB.UpperBound / 2);
+                    bodiesInContact[i].Body.Position + contactorAABB.LowerBound,
+                    bodiesInContact[i].Body.Position + contactorAABB.UpperBound);
 
                 if (!AABB.TestOverlap(ref boundingBox, ref contactorAABB))
                 {
