@@ -152,7 +152,7 @@ namespace Cubicity
         {
             Active = true;
             savedFriction = 1;
-            magnetElectric.ObjectWillMoveToMagnet = null;
+            ObjectWillMoveToPole = null;
             BodyCollidedWithMagnet = null;
             Vector2 tmpPosition = Position;
             Vector2 vector = range - tmpPosition;
@@ -166,7 +166,7 @@ namespace Cubicity
 
             InPortal = false;
 
-            if (magnetElectric.ObjectWillMoveToMagnet != null)
+            if (ObjectWillMoveToPole != null)
                 return true;
             return false;
         }
