@@ -253,7 +253,7 @@ namespace Cubicity
             int realLengthX = reflectObstacle.RowNumber * world2ReflectingObstacleMid.Width;
 
             //create body and position it
-            reflectObstacle.Body = BodyFactory.CreateRectangle(world, ConvertUnits.ToSimUnits(realLengthX), ConvertUnits.ToSimUnits(world1ResettingObstacleMid.Height * reflectObstacle.ColumnNumber), 1f);
+            reflectObstacle.Body = BodyFactory.CreateRectangle(world, ConvertUnits.ToSimUnits(realLengthX), ConvertUnits.ToSimUnits(world2ReflectingObstacleMid.Height * reflectObstacle.ColumnNumber), 1f);
             reflectObstacle.Body.Position = ConvertUnits.ToSimUnits(new Vector2(xStart + ((reflectObstacle.RowNumber - 1) * world2ReflectingObstacleMid.Width) / 2f, yStart + ((reflectObstacle.ColumnNumber - 1) * world2ReflectingObstacleMid.Height) / 2f));
             reflectObstacle.Body.BodyType = FarseerPhysics.Dynamics.BodyType.Static;
 

@@ -72,7 +72,7 @@ namespace Cubicity
             this.world = world;
             magnets = magnet;
             AABB AABB;
-            body = LevelManager.BuildConcaveBodyFromTexture(Texture, world, out origin, out AABB);
+            body = LevelManager.BuildConcaveBodyFromTexture(magnetOpenerColTex, world, out origin, out AABB);
             body.Position = ConvertUnits.ToSimUnits(ref pos);
             bodySensor = BodyFactory.CreateRectangle(world, 0.8f, 0.5f, 1);
             bodySensor.Position = ConvertUnits.ToSimUnits(ref pos);
