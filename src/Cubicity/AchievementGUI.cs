@@ -7,18 +7,6 @@ using Microsoft.Xna.Framework.Content;
 
 namespace Cubicity
 {
-    public class TextMenuChoice
-    {
-        public string Text;
-        public bool Enabled = true;
-
-        public TextMenuChoice(string text)
-        {
-            this.Text = text;
-        }
-
-    }
-
     class AchievementGUI:ITexture
     {
         float timer;
