@@ -375,7 +375,7 @@ namespace Cubicity
                 return;
             }
 
-            MachineGun.StopPoolAnimation();
+            MachineGun.PauseLoopSound();
 
             if (pauseIt)
             {

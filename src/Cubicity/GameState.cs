@@ -721,7 +721,7 @@ namespace Cubicity
             //Pausing
             if (InputHandler.Pause)
             {
-                MachineGun.StopPoolAnimation();
+                MachineGun.PauseLoopSound();
                 if (BaseGame.EnableSFX)
                     menuChoosing.Play();
                 pauseMenu.Paused = true;

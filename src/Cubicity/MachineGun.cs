@@ -72,7 +72,7 @@ namespace Cubicity
 			machineGunTail.Volume = 0.35f;
 		}
 
-		public static void StopPoolAnimation()
+		public static void PauseLoopSound()
 		{
 			if(machineGunLoop != null && !machineGunLoop.IsDisposed)
 				if (machineGunLoop.State == SoundState.Playing)
