@@ -74,15 +74,15 @@ namespace Cubicity
             }
             else
             {
-                bool temp = false;
+                bool hitPortal = false;
                 for (int i = 0; i < 2; i++)
                 {
                     if (fixtureB.Body == portals[i].PhysicsBody)
                     {
-                        temp = true;
+                        hitPortal = true;
                     }
                 }
-                if (!temp)
+                if (!hitPortal)
                 {
                     Deactivate();
                     if (BaseGame.EnableSFX)
