@@ -22,7 +22,7 @@ namespace Cubicity
 {
     class RocketShooter : Enemy
     {
-        List<Rocket> bullets = new List<Rocket>(3); //The bullets
+        List<Rocket> bullets = new List<Rocket>(maximumBullets); //The bullets
         const float shootingBoundaries = 200; //Sets how far he will shoot
         const int maximumBullets = 3;           //How manu bullets at one time
 
@@ -121,7 +121,7 @@ namespace Cubicity
                 "Sounds\\effects\\CUB_SFX_Missile_001");
 
             //Initialize the rockets
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < maximumBullets; i++)
             {
                 Rocket currentRocket = new Rocket(spriteBatch, contentManager, player);
 
@@ -290,7 +290,7 @@ namespace Cubicity
 
             changeDirTimer += timeDelta;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < maximumBullets; i++)
             {
                 if (bullets[i].IsActive)
                 {
@@ -350,7 +350,7 @@ namespace Cubicity
 
             if (active)
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < maximumBullets; i++)
                     if (!bullets[i].IsActive)
                     {
                         //Shoot
