@@ -85,7 +85,7 @@ namespace Cubicity
             speakingAnimation.Width = 261;
             speakingAnimation.Height = 264;
 
-            speechBubble.Width = (int)((float)speechBubble.Width * 1.2f);
+            speechBubble.Width = (int)(speechBubble.Width * 1.2f);
 
             yellAnimation.Width = speakingAnimation.Width;
             yellAnimation.Height = speakingAnimation.Height;
@@ -206,7 +206,7 @@ namespace Cubicity
 
                         text = listToSay[currentTextIndex];
 
-                        TimeToChangeText = (float)text.Length * 0.09f;
+                        TimeToChangeText = text.Length * 0.09f;
                         ADebug.AddString("Time to change " + TimeToChangeText);
 
                         currentTextIndex++;

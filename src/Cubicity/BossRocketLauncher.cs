@@ -283,7 +283,7 @@ namespace Cubicity
             }
             else if (fraction < savedFraction)
             {
-                if (body == (Body)fixture.Body)
+                if (body == fixture.Body)
                     return -1f;
                 if (fixture.Body.BodyType == BodyType.Dynamic)
                 {
