@@ -173,12 +173,10 @@ namespace Cubicity
                             Vector2 spawnPosition = this.position + RotationClass.RotateVector(new Vector2(10,15), rotation);
                             Vector2 velocity;
 
-                            float machineRotation = rotation;
-
                             if (spriteEffects == SpriteEffects.FlipHorizontally)
-                                velocity = RotationClass.RotToVector(machineRotation + MathHelper.Pi + MathHelper.Pi);
+                                velocity = RotationClass.RotToVector(rotation + MathHelper.Pi + MathHelper.Pi);
                             else
-                                velocity = RotationClass.RotToVector(machineRotation + MathHelper.Pi);
+                                velocity = RotationClass.RotToVector(rotation + MathHelper.Pi);
 
                             velocity.Normalize();
                             velocity /= 2;
