@@ -204,10 +204,10 @@ namespace Cubicity
 
         private bool GoToPosition(Vector2 positionToGo, float desiredRotation, float timeDelta)
         {
-            Vector2 conSimUnits = body.Position;
+            Vector2 simPosition = body.Position;
 
             body.SetTransformIgnoreContacts(
-               ref conSimUnits
+               ref simPosition
                , RotationClass.TurnToFace(desiredRotation, rotation, rotationSpeed * timeDelta));
 
             if (Vector2.Distance(position, positionToGo) > 25)
