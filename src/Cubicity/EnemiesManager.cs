@@ -217,19 +217,19 @@ namespace Cubicity
 
 					Vector2 BeforeNorm = FinalPosDiff;
 					FinalPosDiff *= PortalOpenned.Normal;
-					float x = FinalPosDiff.Length();
+					float length = FinalPosDiff.Length();
 
 					if (
 						((BeforeNorm.X > 0 && PortalOpenned.Normal.X > 0) || (BeforeNorm.X < 0 && PortalOpenned.Normal.X < 0)) 
 						|| (BeforeNorm.Y < 0 && PortalOpenned.Normal.Y > 0) || (BeforeNorm.Y > 0 && PortalOpenned.Normal.Y < 0))
 					{
-						if (enemies[i].SavedLength < x)
+						if (enemies[i].SavedLength < length)
 						{
 							enemies[i].objectGettingOutOfPortal = true;
 						}
 					}
 
-					enemies[i].SavedLength = x;
+					enemies[i].SavedLength = length;
 
 					if ((FinalPosDiff.Length() > 100) && (enemies[i].objectGettingOutOfPortal))
 					{
