@@ -178,11 +178,8 @@ namespace Cubicity
 				{
 					aTexture.PhysicsDraw(enemies[i].Texture, enemies[i].physicsBody, ref enemies[i].Origin, 0);
 
-					Vector2 newPos = enemies[i].Position;
-					float newRot = enemies[i].physicsBody.Rotation;
-
-					Vector2 CalculatedPos = newPos;
-					float calculatedRot = newRot;
+					Vector2 CalculatedPos = enemies[i].Position;
+					float calculatedRot = enemies[i].physicsBody.Rotation;
 
 					float oldRot = calculatedRot;
 					int GoingInIndex = enemies[i].PortalIndexGoingInsideIt;
