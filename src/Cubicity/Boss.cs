@@ -154,7 +154,6 @@ namespace Cubicity
                             sentenceOne = false;
                         }
                         textIncreaseTimer = 0;
-                        textIncreaseTimer = 0;
                         if (sentenceOne)
                         {
                             currentText += text[currentLength];
@@ -224,7 +223,6 @@ namespace Cubicity
 
                     if (textIncreaseTimer >= characterAppearingLength)
                     {
-                        textIncreaseTimer = 0;
                         textIncreaseTimer = 0;
                         if (sentenceOne)
                         {
