@@ -10,12 +10,12 @@ using FarseerPhysics.Factories;
 
 namespace Cubicity
 {
-	class MergerPullet : Bullet
+	class MergerBullet : Bullet
 	{
 		private ObjectsManager objectsManager = new ObjectsManager();
 		List<GameObject> objects = new List<GameObject>();
 		
-		public MergerPullet(SpriteBatch spriteBatch, Microsoft.Xna.Framework.Content.ContentManager content, ObjectsManager objectsManager)
+		public MergerBullet(SpriteBatch spriteBatch, Microsoft.Xna.Framework.Content.ContentManager content, ObjectsManager objectsManager)
 			: base(spriteBatch, content)
 		{
 			onCollision = BulletCollided;

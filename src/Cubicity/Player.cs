@@ -142,7 +142,7 @@ namespace Cubicity
 
         private float widthScale = BaseGame.widthScale, heightScale = BaseGame.heightScale;
         private List<PortalBullet> portalBullets = new List<PortalBullet>(5);        
-        private List<MergerPullet> mergerPullets = new List<MergerPullet>(5);
+        private List<MergerBullet> mergerPullets = new List<MergerBullet>(5);
         private List<MagnetisePullet> magnetisePullets = new List<MagnetisePullet>(5);
         private Portal[] portals = new Portal[2];
         private float pastPortalDistance = float.PositiveInfinity;
@@ -447,7 +447,7 @@ namespace Cubicity
             CreateCollisionBody();
 
             portalBullets = new List<PortalBullet>();
-            mergerPullets = new List<MergerPullet>();
+            mergerPullets = new List<MergerBullet>();
             magnetisePullets = new List<MagnetisePullet>();
 
             // Create the bullets with specific texture.
@@ -457,7 +457,7 @@ namespace Cubicity
                 portalBullets[i].Load(portalBulletAnimation.CurrentTexture());
                 portalBullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
-                mergerPullets.Add(new MergerPullet(spriteBatch, contentManager, objectsManager));
+                mergerPullets.Add(new MergerBullet(spriteBatch, contentManager, objectsManager));
                 mergerPullets[i].Load(mergeBulletAnimation.CurrentTexture());
                 mergerPullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
