@@ -143,7 +143,7 @@ namespace Cubicity
         private float widthScale = BaseGame.widthScale, heightScale = BaseGame.heightScale;
         private List<PortalBullet> portalBullets = new List<PortalBullet>(5);        
         private List<MergerBullet> mergerPullets = new List<MergerBullet>(5);
-        private List<MagnetisePullet> magnetisePullets = new List<MagnetisePullet>(5);
+        private List<MagnetiseBullet> magnetisePullets = new List<MagnetiseBullet>(5);
         private Portal[] portals = new Portal[2];
         private float pastPortalDistance = float.PositiveInfinity;
 
@@ -448,7 +448,7 @@ namespace Cubicity
 
             portalBullets = new List<PortalBullet>();
             mergerPullets = new List<MergerBullet>();
-            magnetisePullets = new List<MagnetisePullet>();
+            magnetisePullets = new List<MagnetiseBullet>();
 
             // Create the bullets with specific texture.
             for (int i = 0; i < maximumBullets; i++)
@@ -461,7 +461,7 @@ namespace Cubicity
                 mergerPullets[i].Load(mergeBulletAnimation.CurrentTexture());
                 mergerPullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
-                magnetisePullets.Add(new MagnetisePullet(spriteBatch, contentManager));
+                magnetisePullets.Add(new MagnetiseBullet(spriteBatch, contentManager));
                 magnetisePullets[i].Load(magnetiseBulletAnimation.CurrentTexture());
                 magnetisePullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
             }

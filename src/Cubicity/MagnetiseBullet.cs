@@ -11,9 +11,9 @@ using DrateDex;
 
 namespace Cubicity
 {
-    class MagnetisePullet : Bullet
+    class MagnetiseBullet : Bullet
     {
-        public MagnetisePullet(SpriteBatch spriteBatch, ContentManager content)
+        public MagnetiseBullet(SpriteBatch spriteBatch, ContentManager content)
             : base(spriteBatch, content)
         {
             onCollision = new OnCollision(
