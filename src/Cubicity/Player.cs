@@ -142,7 +142,7 @@ namespace Cubicity
 
         private float widthScale = BaseGame.widthScale, heightScale = BaseGame.heightScale;
         private List<PortalBullet> portalBullets = new List<PortalBullet>(5);        
-        private List<MergerBullet> mergerPullets = new List<MergerBullet>(5);
+        private List<MergerBullet> mergerBullets = new List<MergerBullet>(5);
         private List<MagnetiseBullet> magnetisePullets = new List<MagnetiseBullet>(5);
         private Portal[] portals = new Portal[2];
         private float pastPortalDistance = float.PositiveInfinity;
@@ -447,7 +447,7 @@ namespace Cubicity
             CreateCollisionBody();
 
             portalBullets = new List<PortalBullet>();
-            mergerPullets = new List<MergerBullet>();
+            mergerBullets = new List<MergerBullet>();
             magnetisePullets = new List<MagnetiseBullet>();
 
             // Create the bullets with specific texture.
@@ -457,9 +457,9 @@ namespace Cubicity
                 portalBullets[i].Load(portalBulletAnimation.CurrentTexture());
                 portalBullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
-                mergerPullets.Add(new MergerBullet(spriteBatch, contentManager, objectsManager));
-                mergerPullets[i].Load(mergeBulletAnimation.CurrentTexture());
-                mergerPullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
+                mergerBullets.Add(new MergerBullet(spriteBatch, contentManager, objectsManager));
+                mergerBullets[i].Load(mergeBulletAnimation.CurrentTexture());
+                mergerBullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
                 magnetisePullets.Add(new MagnetiseBullet(spriteBatch, contentManager));
                 magnetisePullets[i].Load(magnetiseBulletAnimation.CurrentTexture());
@@ -1259,9 +1259,9 @@ namespace Cubicity
             this.noActionTimer = 0;
             if (BaseGame.EnableController)
             {
-                for (int i = 0; i < mergerPullets.Count; i++)
+                for (int i = 0; i < mergerBullets.Count; i++)
                 {
-                    if (!mergerPullets[i].IsActive)
+                    if (!mergerBullets[i].IsActive)
                     {
                         Vector2 start = this.Position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(50, 0);
                         Vector2 dir = RotationClass.RotToVector(arm.rotation + MathHelper.PiOver2 - 0.3f);
@@ -1270,7 +1270,7 @@ namespace Cubicity
                             dir = RotationClass.RotToVector(arm.rotation + MathHelper.PiOver2 + 0.3f);
                         }
                         dir.Normalize();
-                        mergerPullets[i].Activate(start + dir * 75, dir);
+                        mergerBullets[i].Activate(start + dir * 75, dir);
                         if (BaseGame.EnableSFX)
                         {
                             firingMergeEffect.Play(0.75f, 0, 0);
@@ -1292,9 +1292,9 @@ namespace Cubicity
         /// <param name="timeDelta"></param>
         private void UpdateMerging(float timeDelta)
         {
-            for(int i =0; i < mergerPullets.Count; i ++)
+            for(int i =0; i < mergerBullets.Count; i ++)
             {
-                mergerPullets[i].Update(timeDelta);
+                mergerBullets[i].Update(timeDelta);
             }
         }
 
@@ -2348,14 +2348,14 @@ namespace Cubicity
                 if (MoveHandToPos(timeDelta, 0.085f, -0.07f))
                 {
                     this.currentState = States.Idle;
-                    for (int i = 0; i < mergerPullets.Count; i++)
+                    for (int i = 0; i < mergerBullets.Count; i++)
                     {
-                        if (!mergerPullets[i].IsActive)
+                        if (!mergerBullets[i].IsActive)
                         {
                             Vector2 start = this.Position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(50, 0);
                             Vector2 dir = desiredHandPos - start;
                             dir.Normalize();
-                            mergerPullets[i].Activate(start + dir * 100, dir);
+                            mergerBullets[i].Activate(start + dir * 100, dir);
                             if (BaseGame.EnableSFX)
                             {
                                 firingMergeEffect.Play(0.75f, 0, 0);
@@ -2443,9 +2443,9 @@ namespace Cubicity
             {
                 portalBullets[i].ChangeTexture(portalBulletAnimation.CurrentTexture());
             }
-            for (int i = 0; i < mergerPullets.Count; i++)
+            for (int i = 0; i < mergerBullets.Count; i++)
             {
-                mergerPullets[i].ChangeTexture(mergeBulletAnimation.CurrentTexture());
+                mergerBullets[i].ChangeTexture(mergeBulletAnimation.CurrentTexture());
             }
             for (int i = 0; i < magnetisePullets.Count; i++)
             {
@@ -2486,7 +2486,7 @@ namespace Cubicity
             this.BulletsInPortal = false;
             for (int i = 0; i < maximumBullets; i++)
             {
-                if (mergerPullets[i].InPortal || magnetisePullets[i].InPortal)
+                if (mergerBullets[i].InPortal || magnetisePullets[i].InPortal)
                 {
                     this.BulletsInPortal = true;
                     break;
@@ -2801,8 +2801,8 @@ namespace Cubicity
             {
                 portalBullets[i].Draw();
                 
-                if (!mergerPullets[i].InPortal)
-                    mergerPullets[i].Draw();
+                if (!mergerBullets[i].InPortal)
+                    mergerBullets[i].Draw();
                 if (!magnetisePullets[i].InPortal)
                     magnetisePullets[i].Draw();
             }
@@ -2818,8 +2818,8 @@ namespace Cubicity
         {
             for (int i = 0; i < maximumBullets; i++)
             {
-                if (mergerPullets[i].InPortal)
-                    mergerPullets[i].Draw();
+                if (mergerBullets[i].InPortal)
+                    mergerBullets[i].Draw();
                 if (magnetisePullets[i].InPortal)
                     magnetisePullets[i].Draw();
             }
