@@ -143,7 +143,7 @@ namespace Cubicity
         private float widthScale = BaseGame.widthScale, heightScale = BaseGame.heightScale;
         private List<PortalBullet> portalBullets = new List<PortalBullet>(5);        
         private List<MergerBullet> mergerBullets = new List<MergerBullet>(5);
-        private List<MagnetiseBullet> magnetisePullets = new List<MagnetiseBullet>(5);
+        private List<MagnetiseBullet> magnetiseBullets = new List<MagnetiseBullet>(5);
         private Portal[] portals = new Portal[2];
         private float pastPortalDistance = float.PositiveInfinity;
 
@@ -448,7 +448,7 @@ namespace Cubicity
 
             portalBullets = new List<PortalBullet>();
             mergerBullets = new List<MergerBullet>();
-            magnetisePullets = new List<MagnetiseBullet>();
+            magnetiseBullets = new List<MagnetiseBullet>();
 
             // Create the bullets with specific texture.
             for (int i = 0; i < maximumBullets; i++)
@@ -461,9 +461,9 @@ namespace Cubicity
                 mergerBullets[i].Load(mergeBulletAnimation.CurrentTexture());
                 mergerBullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
 
-                magnetisePullets.Add(new MagnetiseBullet(spriteBatch, contentManager));
-                magnetisePullets[i].Load(magnetiseBulletAnimation.CurrentTexture());
-                magnetisePullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
+                magnetiseBullets.Add(new MagnetiseBullet(spriteBatch, contentManager));
+                magnetiseBullets[i].Load(magnetiseBulletAnimation.CurrentTexture());
+                magnetiseBullets[i].Load(world, objectsCollisionBody, bulletsCollisionBody, portalsManager.Portals);
             }
 
             this.arm.Load("Textures\\player\\magnetise");
@@ -1301,9 +1301,9 @@ namespace Cubicity
 
         private void UpdateMagnetising(float timeDelta)
         {
-            for (int i = 0; i < magnetisePullets.Count; i++)
+            for (int i = 0; i < magnetiseBullets.Count; i++)
             {
-                magnetisePullets[i].Update(timeDelta);
+                magnetiseBullets[i].Update(timeDelta);
             }
         }
 
@@ -1352,9 +1352,9 @@ namespace Cubicity
             this.noActionTimer = 0;
             if (BaseGame.EnableController)
             {
-                for (int i = 0; i < magnetisePullets.Count; i++)
+                for (int i = 0; i < magnetiseBullets.Count; i++)
                 {
-                    if (!magnetisePullets[i].IsActive)
+                    if (!magnetiseBullets[i].IsActive)
                     {
                         Vector2 start = this.Position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(30, 0);
                         Vector2 dir;
@@ -1367,7 +1367,7 @@ namespace Cubicity
                             dir = RotationClass.RotToVector(arm.rotation + MathHelper.PiOver2 - 0.3f);
                         }
                         dir.Normalize();
-                        magnetisePullets[i].Activate(start + dir * 100, dir);
+                        magnetiseBullets[i].Activate(start + dir * 100, dir);
                         if (BaseGame.EnableSFX)
                         {
                             firingMagnetiseEffect.Play(0.95f, 0, 0);
@@ -2372,9 +2372,9 @@ namespace Cubicity
                 if (MoveHandToPos(timeDelta, 0.015f, -0.15f))
                 {
                     this.currentState = States.Idle;
-                    for (int i = 0; i < magnetisePullets.Count; i++)
+                    for (int i = 0; i < magnetiseBullets.Count; i++)
                     {
-                        if (!magnetisePullets[i].IsActive)
+                        if (!magnetiseBullets[i].IsActive)
                         {
                             Vector2 start = this.Position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(30, 0);
                             if (currentAnimation.spriteEffect == SpriteEffects.FlipHorizontally)
@@ -2383,7 +2383,7 @@ namespace Cubicity
                             }
                             Vector2 dir = desiredHandPos - start;
                             dir.Normalize();
-                            magnetisePullets[i].Activate(start + dir * 100, dir);
+                            magnetiseBullets[i].Activate(start + dir * 100, dir);
                             if (BaseGame.EnableSFX)
                             {
                                 firingMagnetiseEffect.Play(0.95f, 0, 0);
@@ -2447,9 +2447,9 @@ namespace Cubicity
             {
                 mergerBullets[i].ChangeTexture(mergeBulletAnimation.CurrentTexture());
             }
-            for (int i = 0; i < magnetisePullets.Count; i++)
+            for (int i = 0; i < magnetiseBullets.Count; i++)
             {
-                magnetisePullets[i].ChangeTexture(magnetiseBulletAnimation.CurrentTexture());
+                magnetiseBullets[i].ChangeTexture(magnetiseBulletAnimation.CurrentTexture());
             }
             if (currentState == States.UsingMagnet)
             {
@@ -2486,7 +2486,7 @@ namespace Cubicity
             this.BulletsInPortal = false;
             for (int i = 0; i < maximumBullets; i++)
             {
-                if (mergerBullets[i].InPortal || magnetisePullets[i].InPortal)
+                if (mergerBullets[i].InPortal || magnetiseBullets[i].InPortal)
                 {
                     this.BulletsInPortal = true;
                     break;
@@ -2803,8 +2803,8 @@ namespace Cubicity
                 
                 if (!mergerBullets[i].InPortal)
                     mergerBullets[i].Draw();
-                if (!magnetisePullets[i].InPortal)
-                    magnetisePullets[i].Draw();
+                if (!magnetiseBullets[i].InPortal)
+                    magnetiseBullets[i].Draw();
             }
             currentAnimation.Draw();
             rope.Draw();
@@ -2820,8 +2820,8 @@ namespace Cubicity
             {
                 if (mergerBullets[i].InPortal)
                     mergerBullets[i].Draw();
-                if (magnetisePullets[i].InPortal)
-                    magnetisePullets[i].Draw();
+                if (magnetiseBullets[i].InPortal)
+                    magnetiseBullets[i].Draw();
             }
         }
         public void DrawInPortal1()
