@@ -40,9 +40,9 @@ namespace Cubicity
         {
             if (fixtureB.Body.BodyType != BodyType.Dynamic)
             {
-                Vector2 point;
-                FarseerPhysics.Common.FixedArray2<Vector2> vector;
-                contact.GetWorldManifold(out point, out vector);
+                Vector2 normal;
+                FarseerPhysics.Common.FixedArray2<Vector2> points;
+                contact.GetWorldManifold(out normal, out points);
                 if (lastBodyCollidedWith == fixtureB.Body)
                 {
                     return false;
