@@ -54,9 +54,9 @@ namespace Cubicity
 			if (fixtureB.Body.BodyType != BodyType.Dynamic)
 			{
 				
-				FarseerPhysics.Common.FixedArray2<Vector2> m;
-				Vector2 n;
-				contact.GetWorldManifold(out n,out m);
+				FarseerPhysics.Common.FixedArray2<Vector2> points;
+				Vector2 normal;
+				contact.GetWorldManifold(out normal,out points);
 				if (lastBodyCollidedWith == fixtureB.Body)
 					return false;
 				ADebug.AddString("Static disable");
