@@ -287,7 +287,7 @@ namespace Cubicity
         /// </summary>
         protected override void LoadContent()
         {
-            fade = new Fade(spritebatch, GraphicsDevice, (byte)70, Content);
+            fade = new Fade(spritebatch, GraphicsDevice, 70, Content);
             options = new bool[3];
             options[0] = true;
             options[1] = true;

@@ -784,7 +784,7 @@ namespace Cubicity
                     currentState = GameStates.Loading;
                     RebuildLevel();
                 }
-                world.Step(Math.Min(timeDelta, ((float)(1f / 30f))));
+                world.Step(Math.Min(timeDelta, 1f / 30f));
                 return;
             }
             #endregion
@@ -945,7 +945,7 @@ namespace Cubicity
                 player.AddIdea("A magnetic field is opened!!");
                 addedBigBossLevelIdea = true;
             }
-            world.Step(Math.Min(timeDelta, ((float)(1f / 30f))));
+            world.Step(Math.Min(timeDelta, 1f / 30f));
             if (InputHandler.RestartLevel)
                 if (currentState == GameStates.Playing)
                 {
