@@ -1491,8 +1491,7 @@ namespace Cubicity
         {
             for (int i = 0; i < gameObjectsWithMe.Count; i++)
             {
-                Vector2 pos = Vector2.Zero;
-                pos = GetObjectPosition(gameObjectsWithMe[i]);
+                Vector2 pos = GetObjectPosition(gameObjectsWithMe[i]);
                 pos = DrateDex.ConvertUnits.ToSimUnits(pos);
 
                 if (gameObjectsWithMe[i].IsCompoundObject)
@@ -2851,7 +2850,6 @@ namespace Cubicity
         /// <returns></returns>
         public Vector2 GetObjectPosition(GameObject gameObject)
         {
-            Vector2 pos;
             float extraDistance = 0;
             int extraDirection = 0;
             if (currentWeapon == Weapons.Magnet)
@@ -2973,8 +2971,7 @@ namespace Cubicity
 
                 objectsPosition = startingPoint;
             }
-            pos = objectsPosition;
-            return pos;
+            return objectsPosition;
         }
 
         /// <summary>
