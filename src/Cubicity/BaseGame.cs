@@ -87,9 +87,7 @@ namespace Cubicity
 
             MenuState.menusManager = new ContentManager(Content.ServiceProvider, Content.RootDirectory);
 
-            GameIntro temp = new GameIntro(this);
-
-            Components.Add(temp);
+            Components.Add(new GameIntro(this));
 
             graphics.SynchronizeWithVerticalRetrace = true;
 

@@ -72,8 +72,7 @@ namespace Cubicity
 
         public static float VectorToRot(Vector2 vector)
         {
-            float rotation = (float)Math.Atan2(vector.X, vector.Y);
-            return rotation;
+            return (float)Math.Atan2(vector.X, vector.Y);
         }
     }
 }
