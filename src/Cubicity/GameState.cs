@@ -56,7 +56,7 @@ namespace Cubicity
         Texture2D lines;
         bool addedBigBossLevelIdea = false;
 
-        const float portalsLayer = 0.29100001f;
+        const float portalsLayer = 0.291f;
         #region Screen resolution
         //The target width and height for our main render area.
         Vector2 targetResolution = new Vector2(1920, 1080);
