@@ -49,7 +49,7 @@ namespace Cubicity
             get { return AMouse.RightButtonFrame(); }
         }
 
-        public static bool DropObject2
+        public static bool DropObjectWithoutAiming
         {
             get { return AKeyboard.KeyPressedFrame(Keys.Down) || AKeyboard.KeyPressedFrame(Keys.S) || 
                 controller.ButtonPressedFrame(Buttons.LeftTrigger, BaseGame.currentController); }

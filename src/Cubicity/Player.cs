@@ -2217,7 +2217,7 @@ namespace Cubicity
                 // If the player is holding the drop key and just as he got the key change state.
                 if (!BaseGame.EnableController)
                 {
-                    if (this.stopDroppingTimer <= 0 && InputHandler.DropObject2)
+                    if (this.stopDroppingTimer <= 0 && InputHandler.DropObjectWithoutAiming)
                     {
                         if (this.gameObjectsWithMe.Count > 0)
                         {
@@ -2228,7 +2228,7 @@ namespace Cubicity
                 // If we are using the xbox controller.
                 else
                 {
-                    if (InputHandler.DropObject2)
+                    if (InputHandler.DropObjectWithoutAiming)
                     {
                         this.dropObjectWithController = true;
                     }
