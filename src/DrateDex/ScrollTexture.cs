@@ -11,7 +11,7 @@ namespace DrateDex
         int ScreenWidth, ScreenHeight;
         int speed;
         float[] levelPosition = new float[2];
-        int multiplayer = 1;
+        int multiplier = 1;
         Vector2 offset;
        
         public ScrollTex(SpriteBatch spriteBatch, GraphicsDevice device, ScrollState state, int speed, Vector2 offset, ContentManager content):base(spriteBatch, content)
@@ -22,15 +22,15 @@ namespace DrateDex
             this.speed = speed;
             currentState = state;
             if (speed < 0)
-                multiplayer = -1;
+                multiplier = -1;
 
             position.Y = offset.Y;
             position.X = offset.X;
 
             if (state == ScrollState.Vertical)
-                levelPosition[1] = -ScreenHeight * multiplayer+offset.Y;
+                levelPosition[1] = -ScreenHeight * multiplier+offset.Y;
             else
-                levelPosition[1] = -ScreenWidth * multiplayer + offset.X;
+                levelPosition[1] = -ScreenWidth * multiplier + offset.X;
 
             this.offset = offset;
         }
@@ -43,15 +43,15 @@ namespace DrateDex
             this.speed = speed;
             currentState = state;
             if (speed < 0)
-                multiplayer = -1;
+                multiplier = -1;
 
             position.Y = offset.Y;
             position.X = offset.X;
 
             if (state == ScrollState.Vertical)
-                levelPosition[1] = -ScreenHeight * multiplayer + offset.Y;
+                levelPosition[1] = -ScreenHeight * multiplier + offset.Y;
             else
-                levelPosition[1] = -ScreenWidth * multiplayer + offset.X;
+                levelPosition[1] = -ScreenWidth * multiplier + offset.X;
 
             this.offset = offset;
         }
@@ -88,12 +88,12 @@ namespace DrateDex
                 Rectangle rec = new Rectangle((int)levelPosition[0], ConstantValue, Width, Height);
                 if (!OnScreen(rec))
                 {
-                    levelPosition[0] =-multiplayer*((ScreenWidth - -levelPosition[1]+offset.X)-ConstantValue);
+                    levelPosition[0] =-multiplier*((ScreenWidth - -levelPosition[1]+offset.X)-ConstantValue);
                 }
                 rec.X = (int)levelPosition[1];
                 if (!OnScreen(rec))
                 {
-                    levelPosition[1] = -multiplayer*((ScreenWidth - -levelPosition[0] + offset.X) - ConstantValue);
+                    levelPosition[1] = -multiplier*((ScreenWidth - -levelPosition[0] + offset.X) - ConstantValue);
                 }
 
             }
@@ -105,12 +105,12 @@ namespace DrateDex
 
                 if (!OnScreen(rec))
                 {
-                    levelPosition[0] = -multiplayer*((ScreenHeight - -levelPosition[1]+offset.Y) - ConstantValue);
+                    levelPosition[0] = -multiplier*((ScreenHeight - -levelPosition[1]+offset.Y) - ConstantValue);
                 }
                 rec.Y = (int)levelPosition[1];
                 if (!OnScreen(rec))
                 {
-                    levelPosition[1] = -multiplayer*((ScreenHeight -  -levelPosition[0]+offset.Y) - ConstantValue) ;
+                    levelPosition[1] = -multiplier*((ScreenHeight -  -levelPosition[0]+offset.Y) - ConstantValue) ;
                 }
             }
         }
