@@ -72,11 +72,11 @@ namespace Cubicity
                         }
                         if (choosed == BaseGame.levelsPerWorld)
                         {
-                            LoadWorld loadLevel = new
+                            LoadWorld loadWorld = new
                                 LoadWorld(Game);
 
                             Game.Components.Remove(this);
-                            Game.Components.Add(loadLevel);
+                            Game.Components.Add(loadWorld);
                         }
 
                         else
@@ -171,11 +171,11 @@ namespace Cubicity
 
                     if (choosed == BaseGame.levelsPerWorld)
                     {
-                        LoadWorld loadLevel = new
+                        LoadWorld loadWorld = new
                             LoadWorld(Game);
 
                         Game.Components.Remove(this);
-                        Game.Components.Add(loadLevel);
+                        Game.Components.Add(loadWorld);
                     }
                     else
                     {
