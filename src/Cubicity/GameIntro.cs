@@ -52,8 +52,8 @@ namespace Cubicity
                 GameLogo a = new GameLogo(Game);
                 Game.Components.Add(a);
             }
-            float scale = (float)gameTime.ElapsedGameTime.TotalSeconds;
-            BaseGame.fade.Update(ref scale);
+            float timeDelta = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            BaseGame.fade.Update(ref timeDelta);
             base.Update(gameTime);
         }
         public override void Draw(GameTime gameTime)
