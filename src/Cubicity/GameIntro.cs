@@ -49,8 +49,8 @@ namespace Cubicity
             if (BaseGame.fade.CurrentState == Fade.FadeStates.Out && BaseGame.fade.Ended())
             {
                 Game.Components.Remove(this);
-                GameLogo a = new GameLogo(Game);
-                Game.Components.Add(a);
+                GameLogo gameLogo = new GameLogo(Game);
+                Game.Components.Add(gameLogo);
             }
             float timeDelta = (float)gameTime.ElapsedGameTime.TotalSeconds;
             BaseGame.fade.Update(ref timeDelta);
