@@ -106,27 +106,27 @@ namespace Cubicity
                 {
                     if (choosed == 5)
                     {
-                        MainMenuState x;
-                        x = new MainMenuState(Game);
+                        MainMenuState mainMenu;
+                        mainMenu = new MainMenuState(Game);
                         Game.Components.Remove(this);
-                        Game.Components.Add(x);
+                        Game.Components.Add(mainMenu);
                     }
                     else
                     {
-                        LoadLevel x;
-                        x = new LoadLevel(Game, worldAchieved, choosed);
+                        LoadLevel loadLevel;
+                        loadLevel = new LoadLevel(Game, worldAchieved, choosed);
                         Game.Components.Remove(this);
-                        Game.Components.Add(x);
+                        Game.Components.Add(loadLevel);
                     }
                     if (BaseGame.EnableSFX)
                         menuChoosing.Play();
                 }
                 if (controller.ButtonPressedFrame(Buttons.B))
                 {
-                    MainMenuState x;
-                    x = new MainMenuState(Game);
+                    MainMenuState mainMenu;
+                    mainMenu = new MainMenuState(Game);
                     Game.Components.Remove(this);
-                    Game.Components.Add(x);
+                    Game.Components.Add(mainMenu);
                     if (BaseGame.EnableSFX)
                         menuChoosing.Play();
                 }
@@ -140,17 +140,17 @@ namespace Cubicity
                     {
                         if (choosed == 5)
                         {
-                            MainMenuState x;
-                            x = new MainMenuState(Game);
+                            MainMenuState mainMenu;
+                            mainMenu = new MainMenuState(Game);
                             Game.Components.Remove(this);
-                            Game.Components.Add(x);
+                            Game.Components.Add(mainMenu);
                         }
                         else
                         {
-                            LoadLevel x;
-                            x = new LoadLevel(Game, worldAchieved, choosed);
+                            LoadLevel loadLevel;
+                            loadLevel = new LoadLevel(Game, worldAchieved, choosed);
                             Game.Components.Remove(this);
-                            Game.Components.Add(x);
+                            Game.Components.Add(loadLevel);
                         }
                         if (BaseGame.EnableSFX)
                             menuChoosing.Play();
