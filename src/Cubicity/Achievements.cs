@@ -127,7 +127,7 @@ namespace Cubicity
 
             if (BaseGame.EnableController == true)
             {
-                achievementsDescribtion[13] = "In world 4 unofficially (B )";
+                achievementsDescribtion[(int)AchievementsType.UnOfficialWin] = "In world 4 unofficially (B )";
             }
         }
         public override void Update(GameTime gameTime)

@@ -152,7 +152,7 @@ namespace Cubicity
                 Achievements.YouGotAchievement(Achievements.AchievementsType.SupportIndieDeveloper);
             }
 
-            if (!Achievements.gotAchievements[19])
+            if (!Achievements.gotAchievements[(int)Achievements.AchievementsType.AllOfThem])
             {
                 bool gotAllAchievements = true;
                 for (int i = 0; i < Achievements.gotAchievements.Length - 1; i++)
