@@ -10,7 +10,7 @@ namespace Cubicity
     class AchievementGUI:ITexture
     {
         float timer;
-        const float timeToApeear = 3;
+        const float timeToAppear = 3;
         bool appear;
         float alpha = 1;
         const float alphaSpeed = 1;
@@ -77,7 +77,7 @@ namespace Cubicity
 
                 timer += timeDelta;
 
-                if (timer >= timeToApeear)
+                if (timer >= timeToAppear)
                 {
 
                     if (alpha >= 0)
