@@ -42,7 +42,7 @@ namespace Cubicity
 
         }
 
-        public void Apear(Achievements.AchievementsType currentAchievement)
+        public void Appear(Achievements.AchievementsType currentAchievement)
         {
             timer = 0;
             appear = true;
@@ -55,7 +55,7 @@ namespace Cubicity
         }
 
 
-        public void Apear()
+        public void Appear()
         {
             timer = 0;
             appear = true;

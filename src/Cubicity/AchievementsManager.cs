@@ -35,7 +35,7 @@ namespace Cubicity
             {
                 if (achievementsGUI[0].GetAppear == false)
                 {
-                    achievementsGUI[0].Apear();
+                    achievementsGUI[0].Appear();
                 }
                 achievementsGUI[0].Update(timeDelta);
 
