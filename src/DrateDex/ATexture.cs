@@ -42,7 +42,7 @@ namespace DrateDex
     public class ATexture
     {
         private ContentManager content;
-        private SpriteBatch SprteBatch;
+        private SpriteBatch spriteBatch;
         Vector2 targetResolution;
         public Vector2 TargetResolution
         {
@@ -55,17 +55,17 @@ namespace DrateDex
         public ATexture(Game game, SpriteBatch spriteBatch, float wantedWidth, float wantedHeight, ContentManager content)
         {
             this.content = content;
-            this.SprteBatch = spriteBatch;
+            this.spriteBatch = spriteBatch;
             targetResolution = new Vector2(wantedWidth, wantedHeight);
         }
 
         public void SetSpriteBatch(SpriteBatch spriteBatch)
         {
-            SprteBatch = spriteBatch;
+            this.spriteBatch = spriteBatch;
         }
         public SpriteBatch GetSpriteBatch()
         {
-            return SprteBatch;
+            return spriteBatch;
         }
         public Texture2D Load(string texturePath)                                                                                       //loads and returns the texture at the specified location
         {
@@ -94,7 +94,7 @@ namespace DrateDex
         }
         public void Draw(Texture2D texture, float x, float y, int width, int height, Color color)                                                            ////takes a color parameter which can be used, when drawing for example a health bar which changes color depending on the health left
         {
-            SprteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), null, color);
+            spriteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), null, color);
 
         }
 
@@ -105,31 +105,31 @@ namespace DrateDex
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, Rectangle? source, Color color, SpriteEffects spriteEffect, float layer, float rotation)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, rotation, Vector2.Zero, spriteEffect, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, rotation, Vector2.Zero, spriteEffect, layer);
         }
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, Rectangle? source, Color color, Vector2 origin, SpriteEffects spriteEffect, float layer, float rotation)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, rotation, origin, spriteEffect, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, rotation, origin, spriteEffect, layer);
 
         }
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, Rectangle? source, Color color, float layer)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, 0.0f, Vector2.Zero, SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), source, color, 0.0f, Vector2.Zero, SpriteEffects.None, layer);
         }
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, Color color, Vector2 origin, float rotation, float layer)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, origin, SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)x, (int)y, width, height), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, origin, SpriteEffects.None, layer);
         }
 
         public void Draw(Texture2D texture, float x, float y, Color color, OriginStates originState, float rotation, float scale, float layer)
         {
             if (originState == OriginStates.LeftCorner)
-                SprteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(0, 0), scale, SpriteEffects.None, layer);
+                spriteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(0, 0), scale, SpriteEffects.None, layer);
             else
-                SprteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(texture.Width / 2, texture.Height / 2), scale, SpriteEffects.None, layer);
+                spriteBatch.Draw(texture, new Vector2(x, y), new Rectangle(0, 0, texture.Width, texture.Height), color, rotation, new Vector2(texture.Width / 2, texture.Height / 2), scale, SpriteEffects.None, layer);
         }
 
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body)                                                      //allows for drawing about between farseer unit and XNA unit, conversion for X,Y cordinates,texture size etc
@@ -147,27 +147,27 @@ namespace DrateDex
 
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, ref Vector2 origin, float layer)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, SpriteEffects.None, layer);
         }
 
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, ref Vector2 origin, float layer, SpriteEffects spriteEffect)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, spriteEffect, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, spriteEffect, layer);
         }
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, ref Vector2 origin, float layer, SpriteEffects spriteEffect, Vector2 offsetFromBody)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + (int)offsetFromBody.X, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + (int)offsetFromBody.Y, texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, spriteEffect, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + (int)offsetFromBody.X, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + (int)offsetFromBody.Y, texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), Color.White, body.Rotation, origin, spriteEffect, layer);
         }
         
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, ref Vector2 origin, float layer, Color color)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), color, body.Rotation, origin, SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), texture.Width, texture.Height), new Rectangle(0, 0, texture.Width, texture.Height), color, body.Rotation, origin, SpriteEffects.None, layer);
         }
 
 
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, int width, int height)
         {
-            SprteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(width / 2, height / 2), SpriteEffects.None, 0);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(width / 2, height / 2), SpriteEffects.None, 0);
         }
 
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, int width, int height, float layer)
@@ -175,7 +175,7 @@ namespace DrateDex
             int xCord = (int)ConvertUnits.ToDisplayUnits(body.Position.X);
             int yCord = (int)ConvertUnits.ToDisplayUnits(body.Position.Y);
 
-            SprteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(width / 2, height / 2), SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), new Rectangle(0, 0, width, height), Color.White, body.Rotation, new Vector2(width / 2, height / 2), SpriteEffects.None, layer);
         }
       
         public void PhysicsDraw(Texture2D texture, FarseerPhysics.Dynamics.Body body, int width, int height, float layer, Vector2 origin)
@@ -183,7 +183,7 @@ namespace DrateDex
             int xCord = (int)ConvertUnits.ToDisplayUnits(body.Position.X);
             int yCord = (int)ConvertUnits.ToDisplayUnits(body.Position.Y);
 
-            SprteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), null, Color.White, body.Rotation, origin, SpriteEffects.None, layer);
+            spriteBatch.Draw(texture, new Rectangle(xCord, yCord, width, height), null, Color.White, body.Rotation, origin, SpriteEffects.None, layer);
 
         }
 
