@@ -33,8 +33,8 @@ namespace Cubicity
         {
             spriteBatch = new SpriteBatch(Game.GraphicsDevice);
 
-            float width = (float)GraphicsDevice.Viewport.Width / 1920f;
-            float height = (float)GraphicsDevice.Viewport.Height / 1080f;
+            float width = GraphicsDevice.Viewport.Width / 1920f;
+            float height = GraphicsDevice.Viewport.Height / 1080f;
             spriteScale = Matrix.CreateScale(width, height, 1);
             aText = new AText(Game.Content, "Text\\menuFont", spriteBatch);
 
@@ -54,7 +54,7 @@ namespace Cubicity
             videoPlayer.Play();
             while (videoPlayer.LoadedTexture != 248)
             {
-                loading = 50 + (int)(((float)videoPlayer.LoadedTexture / (float)frames) * 75f);
+                loading = 50 + (int)(((float)videoPlayer.LoadedTexture / frames) * 75f);
             }
 
             BaseGame.fade.CurrentState = Fade.FadeStates.In;

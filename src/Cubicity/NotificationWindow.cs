@@ -42,8 +42,8 @@ namespace Cubicity
                 spriteBatch);
             window = aTexture.Load("Textures\\GUI\\Window");
 
-            float xScale = (float)GraphicsDevice.Viewport.Width / (float)1920;
-            float yScale = (float)GraphicsDevice.Viewport.Height / (float)1080;
+            float xScale = GraphicsDevice.Viewport.Width / 1920f;
+            float yScale = GraphicsDevice.Viewport.Height / 1080f;
 
             spriteScale = Matrix.CreateScale(xScale, yScale, 1);
             base.LoadContent();

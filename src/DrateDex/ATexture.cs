@@ -100,7 +100,7 @@ namespace DrateDex
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, int sourceX, int sourceY, int sourceWidth, int sourceHeight, Color color)    //works much like the previous function, but takes a chunk of the specified texture instead of the whole thing
         {
-            Draw(texture, (int)x, (int)y, width, height, new Rectangle((int)sourceX, (int)sourceY, sourceWidth, sourceHeight), color,1.0f);
+            Draw(texture, (int)x, (int)y, width, height, new Rectangle(sourceX, sourceY, sourceWidth, sourceHeight), color,1.0f);
         }
 
         public void Draw(Texture2D texture, float x, float y, int width, int height, Rectangle? source, Color color, SpriteEffects spriteEffect, float layer, float rotation)
