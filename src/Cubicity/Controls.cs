@@ -36,9 +36,6 @@ namespace Cubicity
             base.LoadContent();
             aText = new AText(menusManager, "Text\\MenuFont", spriteBatch);
 
-            // screen width and height scale
-            float screenWidth = GraphicsDevice.Viewport.Width / 1920f;
-            float screenHeight = GraphicsDevice.Viewport.Height / 1080f;
             key = menusManager.Load<Texture2D>("Textures\\GUI\\key");
 
             mouse = menusManager.Load<Texture2D>("Textures\\GUI\\mouse");

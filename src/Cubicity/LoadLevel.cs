@@ -52,9 +52,6 @@ namespace Cubicity
             cubeTex = menusManager.Load<Texture2D>("Textures\\GUI\\worldbox");
             cubeTexPressed = menusManager.Load<Texture2D>("Textures\\GUI\\worldbox select");
             back = menusManager.Load<Texture2D>("Textures\\GUI\\back");
-
-            float xScale = (float)GraphicsDevice.Viewport.Width / (float)1920;
-            float yScale = (float)GraphicsDevice.Viewport.Height / (float)1080;
         }
 
         public override void Update(GameTime gameTime)

@@ -56,9 +56,6 @@ namespace Cubicity
             menuChoices[5].HeightDecrease = 50;
             #endregion
             #endregion
-            float scaleX, scaleY;
-            scaleX = GraphicsDevice.Viewport.Width / 1920f;
-            scaleY = GraphicsDevice.Viewport.Height / 1080f;
         }
         #endregion
 
