@@ -224,9 +224,9 @@ namespace Cubicity
                             {
                                 level = 60;
                             }
-                            GameState game1 = new GameState(Game, level);
+                            GameState gameState = new GameState(Game, level);
                             Game.Components.Remove(this);
-                            Game.Components.Add(game1);
+                            Game.Components.Add(gameState);
                         }
                         else if (choosed == 1)
                         {
@@ -242,9 +242,9 @@ namespace Cubicity
                         }
                         else if (choosed == 2)
                         {
-                            LoadWorld game3 = new LoadWorld(Game);
+                            LoadWorld loadWorld = new LoadWorld(Game);
                             Game.Components.Remove(this);
-                            Game.Components.Add(game3);
+                            Game.Components.Add(loadWorld);
                         }
                         else if (choosed == 3)
                         {
@@ -292,9 +292,9 @@ namespace Cubicity
                         {
                             level = 60;
                         }
-                        GameState game1 = new GameState(Game, level);
+                        GameState gameState = new GameState(Game, level);
                         Game.Components.Remove(this);
-                        Game.Components.Add(game1);
+                        Game.Components.Add(gameState);
                     }
                     else if (choosed == 1)
                     {
@@ -308,9 +308,9 @@ namespace Cubicity
                     }
                     else if (choosed == 2)
                     {
-                        LoadWorld game3 = new LoadWorld(Game);
+                        LoadWorld loadWorld = new LoadWorld(Game);
                         Game.Components.Remove(this);
-                        Game.Components.Add(game3);
+                        Game.Components.Add(loadWorld);
                     }
                     else if (choosed == 3)
                     {
