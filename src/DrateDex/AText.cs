@@ -42,12 +42,12 @@ namespace DrateDex
 
 		public void Draw(string Text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale)
 		{
-			spriteBatch.DrawString(font, Text, new Vector2(position.X, position.Y), color, rotation, origin, new Vector2(scale.X, scale.Y), SpriteEffects.None, 0.1f);
+			spriteBatch.DrawString(font, Text, position, color, rotation, origin, scale, SpriteEffects.None, 0.1f);
 		}
 
 		public void Draw(string Text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, float layer)
 		{
-			spriteBatch.DrawString(font, Text, new Vector2(position.X, position.Y), color, rotation, origin, new Vector2(scale.X, scale.Y), SpriteEffects.None, layer);
+			spriteBatch.DrawString(font, Text, position, color, rotation, origin, scale, SpriteEffects.None, layer);
 		}
 	}
 }
