@@ -90,10 +90,10 @@ namespace DrateDex
                             }
                         }
                     }
-                    int h = 0;
-                    h = currentColumn * rowNumber;
-                    h += currentRow;
-                    if (h == texturesNumber)
+                    int frame = 0;
+                    frame = currentColumn * rowNumber;
+                    frame += currentRow;
+                    if (frame == texturesNumber)
                     {
                         if (!Continue)
                         {
