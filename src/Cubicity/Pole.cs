@@ -24,7 +24,7 @@ namespace Cubicity
         public Vector2 range;
         public delegate float MagnetHitRayTestCallBack(Fixture fixture, Vector2 point, Vector2 normal, float fraction);
 
-        float savedFriction;
+        float savedFraction;
         
         Player player;
 
@@ -61,7 +61,7 @@ namespace Cubicity
 
             this.Active = true;
 
-            savedFriction = 1;
+            savedFraction = 1;
 
             magnetHitRayCallBack = new FarseerPhysics.Dynamics.RayCastCallback(MagnetHitSomeThing);
 
@@ -94,7 +94,7 @@ namespace Cubicity
 
         public void Reset()
         {
-            savedFriction = 1;
+            savedFraction = 1;
         }
 
         public void SetFullSize()
@@ -109,7 +109,7 @@ namespace Cubicity
             if (fixture.Body.IsBullet || (fixture.IsSensor && fixture.Body != portals[PortalIn].PhysicsBody &&  fixture.Body != portals[(PortalIn + 1) % 2].PhysicsBody) )
                return 1;
             
-            if (fraction < savedFriction && fixture.Body != player.ObjectsCollisionBody && fixture.Body != player.BulletsCollisionBody)
+            if (fraction < savedFraction && fixture.Body != player.ObjectsCollisionBody && fixture.Body != player.BulletsCollisionBody)
             {
                 if (!InPortal || (fixture.Body != portals[PortalIn].PhysicsBody && fixture.Body != portals[PortalIn].BodyIamOn))
                 {
@@ -120,7 +120,7 @@ namespace Cubicity
                         {
                             if (objectList[i].CurrentTextureType == GameObject.TexturesTypes.Wood || objectList[i].CurrentState == GameObject.States.MovingToPlayer || objectList[i].CurrentState == GameObject.States.FollowingCompoundObject)
                             {
-                                this.savedFriction = fraction;
+                                this.savedFraction = fraction;
                                 BodyCollidedWithMagnet = fixture.Body;
                                 this.contactPoint = point;
                                 ObjectWillMoveToPole = null;
@@ -130,7 +130,7 @@ namespace Cubicity
                                 || objectList[i].CurrentState == GameObject.States.WithMagnet || objectList[i].CurrentState == GameObject.States.OnPlane)
                             {
                                 ObjectWillMoveToPole = objectList[i];
-                                this.savedFriction = fraction;
+                                this.savedFraction = fraction;
                                 this.BodyCollidedWithMagnet = fixture.Body;
                                 this.contactPoint = point;
                                 return fraction;
@@ -140,7 +140,7 @@ namespace Cubicity
                         } 
                     }//for
                     this.BodyCollidedWithMagnet = fixture.Body;
-                    this.savedFriction = fraction;
+                    this.savedFraction = fraction;
                     this.contactPoint = point;
                     this.ObjectWillMoveToPole = null;
                 }
@@ -151,7 +151,7 @@ namespace Cubicity
         public bool RayCast()
         {
             Active = true;
-            savedFriction = 1;
+            savedFraction = 1;
             ObjectWillMoveToPole = null;
             BodyCollidedWithMagnet = null;
             Vector2 tmpPosition = Position;
