@@ -74,7 +74,7 @@ namespace Cubicity {
 			upperDoorBody.IgnoreGravity = true;
 			upperDoorBody.Mass = 500;
 			upperDoorBody.Friction = .1f;
-			upperDoorBody.OnCollision += doorBody;
+			upperDoorBody.OnCollision += DoorBodyCollided;
 			upperDoorBody.UserData = this;
 			bottomDoorBody = FarseerPhysics.Factories.BodyFactory.CreateRectangle(world, doorWidth, doorHeight, 1f);
 			bottomDoorBody.Position = startingBottomDoorPosition;
@@ -84,7 +84,7 @@ namespace Cubicity {
 			bottomDoorBody.IgnoreGravity = true;
 			bottomDoorBody.Mass = 500;
 			bottomDoorBody.Friction = .1f;
-			bottomDoorBody.OnCollision += doorBody;
+			bottomDoorBody.OnCollision += DoorBodyCollided;
 			bottomDoorBody.UserData = this;
 			bottomDoorBody.IgnoreCollisionWith(bottomDoorBodyStatic);
 			upperDoorBody.IgnoreCollisionWith(upperDoorBodyStatic);
@@ -116,7 +116,7 @@ namespace Cubicity {
 			upperDoorBody.IgnoreCollisionWith(upperObstacleBody);
 			bottomDoorBody.IgnoreCollisionWith(bottomObstacleBody);
 		}
-		bool doorBody (FarseerPhysics.Dynamics.Fixture fixtureA, FarseerPhysics.Dynamics.Fixture fixtureB, FarseerPhysics.Dynamics.Contacts.Contact contact) {
+		bool DoorBodyCollided (FarseerPhysics.Dynamics.Fixture fixtureA, FarseerPhysics.Dynamics.Fixture fixtureB, FarseerPhysics.Dynamics.Contacts.Contact contact) {
 			if (fixtureB.Body.BodyType == FarseerPhysics.Dynamics.BodyType.Static)
 				return false;
 			if (fixtureB.Body.IsBullet)
