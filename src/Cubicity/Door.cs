@@ -142,16 +142,16 @@ namespace Cubicity {
 		/// </summary>
 		#region Update
 		public void Update (float timeDelta) {
-			var a = openerBodySensor.ContactList;
+			var contactEdge = openerBodySensor.ContactList;
 			numberOfObjectCollidingWithDoorOpener = 0;
-			while (a != null) {
+			while (contactEdge != null) {
 
-				if (a.Contact.FixtureA.Body.UserData != null && 
-					a.Contact.FixtureA.Body.UserData.GetType() == typeof(Cube) || 
-					a.Contact.FixtureB.Body.UserData != null &&
-					a.Contact.FixtureB.Body.UserData.GetType() == typeof(Cube))
+				if (contactEdge.Contact.FixtureA.Body.UserData != null && 
+					contactEdge.Contact.FixtureA.Body.UserData.GetType() == typeof(Cube) || 
+					contactEdge.Contact.FixtureB.Body.UserData != null &&
+					contactEdge.Contact.FixtureB.Body.UserData.GetType() == typeof(Cube))
 					NumberOfObjectCollidingWithDoorOpener++;
-				a = a.Next;
+				contactEdge = contactEdge.Next;
 
 			}
 			if (NumberOfObjectCollidingWithDoorOpener > 0) {
