@@ -36,11 +36,11 @@ namespace Cubicity
                 localAnchorB.X = (localAnchorA.X * cos - localAnchorA.Y * sin);
                 localAnchorB.Y = (localAnchorA.X * sin + localAnchorA.Y * cos);
 
-                WeldJoint button = new WeldJoint(b2, b1, Vector2.Zero, localAnchorB);
-                weldJoints.Add(button);
-                gameObjects[indices[i * 2 + 1]].WeldJoints.Add(button);
-                gameObjects[indices[i * 2]].WeldJoints.Add(button);
-                world.AddJoint(button);
+                WeldJoint weldJoint = new WeldJoint(b2, b1, Vector2.Zero, localAnchorB);
+                weldJoints.Add(weldJoint);
+                gameObjects[indices[i * 2 + 1]].WeldJoints.Add(weldJoint);
+                gameObjects[indices[i * 2]].WeldJoints.Add(weldJoint);
+                world.AddJoint(weldJoint);
             }
 
             // if there was any compound object in my collection add its gameobjects and weld joints to the current list. Because melting can be happened recursivly
