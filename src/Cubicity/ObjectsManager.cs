@@ -50,11 +50,11 @@ namespace Cubicity
         List<SoundEffect> hittingEffects = new List<SoundEffect>();
         List<Texture2D> logos = new List<Texture2D>();
         SoundEffect bombSoundEffect;
-        GameObject.WithPlayer d;
+        GameObject.WithPlayer objectWithPlayer;
         public event GameObject.WithPlayer ObjectWithPlayer
         {
-            add { d += value; }
-            remove { d -= value; }
+            add { objectWithPlayer += value; }
+            remove { objectWithPlayer -= value; }
         }
         const float stickWidth = 3.19f;
         const float stickHeight = 0.15f;
@@ -191,7 +191,7 @@ namespace Cubicity
             newCube.physicsBody.Friction = friction;
             newCube.CurrentTextureType = textureType;
             newCube.Texture = cubeTextures[(int)textureType];
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             newCube.Portals = portalsManager.Portals;
             newCube.SetStartingPos(position);
             newCube.DrawingLayer = objectsLayer;
@@ -221,7 +221,7 @@ namespace Cubicity
             newCube.physicsBody.UserData = newCube;
             newCube.GetObjectsToMe += AttractObjectsToObject;
             objectsLayer += 0.001f;
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             objects.Add(newCube);
             weaponObjects.Add(newCube);
         }
@@ -236,7 +236,7 @@ namespace Cubicity
             newCube.physicsBody.ApplyForce(ref direction);
 
             newCube.Texture = bombAnimation.CurrentTexture();
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             newCube.Portals = portalsManager.Portals;
             newCube.soundEffect = bombSoundEffect.CreateInstance();
             newCube.SetStartingPos(position);
@@ -267,7 +267,7 @@ namespace Cubicity
             newCube.physicsBody.IgnoreGravity = true;
             newCube.Texture = logos[(int)type];
             newCube.currentType = type;
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             newCube.Portals = portalsManager.Portals;
             newCube.SetStartingPos(position);
             newCube.DrawingLayer = 0.2f;
@@ -289,7 +289,7 @@ namespace Cubicity
             newStick.Texture = stickTextures[0];
             newStick.physicsBody.Mass = stickMass;
             newStick.physicsBody.Friction = stickFriction;
-            newStick.ObjectWithPlayer += d;
+            newStick.ObjectWithPlayer += objectWithPlayer;
             newStick.Portals = portalsManager.Portals;
             newStick.SetStartingPos(position);
             newStick.DrawingLayer = objectsLayer;
@@ -319,7 +319,7 @@ namespace Cubicity
             newCube.physicsBody.UserData = newCube;
             newCube.GetObjectsToMe += AttractObjectsToObject;
             objectsLayer += 0.001f;
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             objects.Add(newCube);
             triangles.Add(newCube);
         }
@@ -345,7 +345,7 @@ namespace Cubicity
             newCube.CurrentTextureType = GameObject.TexturesTypes.Wood;
             newCube.DrawingLayer = objectsLayer;
             newCube.Texture = cubeTextures[2];
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             newCube.Portals = portalsManager.Portals;
             objectsLayer += 0.001f;
             newCube.IsEndCube = true;
@@ -381,7 +381,7 @@ namespace Cubicity
             newCube.physicsBody.Mass = CubeMass;
             newCube.physicsBody.Friction = 0.3f;
             newCube.Texture = cubeTextures[4];
-            newCube.ObjectWithPlayer += d;
+            newCube.ObjectWithPlayer += objectWithPlayer;
             newCube.Portals = portalsManager.Portals;
             newCube.SetStartingPos(position);
             newCube.DrawingLayer = objectsLayer;
