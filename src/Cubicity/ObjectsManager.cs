@@ -767,7 +767,7 @@ namespace Cubicity
                 }
                 if (gameObject is ForceCube)
                 {
-                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? stickFriction : gameObject.DrawingLayer;
+                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
                     aTexture.PhysicsDraw(gameObject.Texture, gameObject.physicsBody, ref gameObject.Origin, dra, c);
                     ForceCube f = gameObject as ForceCube;
                     if (f.CurrentState != GameObject.States.WithPlayer)
@@ -786,7 +786,7 @@ namespace Cubicity
                 }
                 else
                 {
-                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? stickFriction : gameObject.DrawingLayer;
+                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
                     if(gameObject.CurrentState != GameObject.States.WithPlayer)
                     {
                         dra = gameObject.DrawingLayer;
