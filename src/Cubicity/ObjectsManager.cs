@@ -767,8 +767,8 @@ namespace Cubicity
                 }
                 if (gameObject is ForceCube)
                 {
-                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
-                    aTexture.PhysicsDraw(gameObject.Texture, gameObject.physicsBody, ref gameObject.Origin, dra, c);
+                    float drawingLayer = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
+                    aTexture.PhysicsDraw(gameObject.Texture, gameObject.physicsBody, ref gameObject.Origin, drawingLayer, c);
                     ForceCube f = gameObject as ForceCube;
                     if (f.CurrentState != GameObject.States.WithPlayer)
                     {
@@ -786,12 +786,12 @@ namespace Cubicity
                 }
                 else
                 {
-                    float dra = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
+                    float drawingLayer = GameState.Me.CurrentState == GameState.GameStates.Winning ? 0.25f : gameObject.DrawingLayer;
                     if(gameObject.CurrentState != GameObject.States.WithPlayer)
                     {
-                        dra = gameObject.DrawingLayer;
+                        drawingLayer = gameObject.DrawingLayer;
                     }
-                    aTexture.PhysicsDraw(gameObject.Texture, gameObject.physicsBody, ref gameObject.Origin, dra, c);
+                    aTexture.PhysicsDraw(gameObject.Texture, gameObject.physicsBody, ref gameObject.Origin, drawingLayer, c);
                     if (gameObject.IsMagnet)
                     {
                         boxGlow.Position = gameObject.Position;
