@@ -390,8 +390,7 @@ namespace Cubicity
             newCube.MaxDistanceToApplyForce = maxDisToApplyForce;
             newCube.GetObjectsToMe += AttractObjectsToObject;
 
-            Cube c = newCube as Cube;
-            newCube.physicsBody.UserData = c;
+            newCube.physicsBody.UserData = newCube;
             newCube.ForcePower = cubePower;
             forceCubes.Add(newCube);
             newCube.Initialize(objects);
