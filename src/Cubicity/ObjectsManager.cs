@@ -328,10 +328,10 @@ namespace Cubicity
             endCube = AddCube(position, GameObject.TexturesTypes.End);
             endCube.IsEndCube = true;
         }
-        public void AddEndCube(Vector2 position, float firction)
+        public void AddEndCube(Vector2 position, float friction)
         {
             endCube = AddCube(position, GameObject.TexturesTypes.End);
-            endCube.physicsBody.Friction = firction;
+            endCube.physicsBody.Friction = friction;
             endCube.IsEndCube = true;
         }
         public void AddEndCubeWood(Vector2 position)
