@@ -175,7 +175,7 @@ namespace Cubicity
 										break;
 									if (indexes.Count > 0)
 									{
-										objectsManager.AddCompundObject(objectsToMerge,indexes);
+										objectsManager.AddCompoundObject(objectsToMerge,indexes);
 									}
 									break;
 								}

@@ -409,7 +409,7 @@ namespace Cubicity
             ADebug.AddString("coudn't find the object in the list", Color.Red);
             return 0;
         }
-        public void AddCompundObject(List<GameObject> gameObjects, List<int> indices)
+        public void AddCompoundObject(List<GameObject> gameObjects, List<int> indices)
         {
             for (int i = 0; i < gameObjects.Count; i++)
             {
