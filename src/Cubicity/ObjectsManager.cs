@@ -657,12 +657,12 @@ namespace Cubicity
 
                     objects[i].PortalPosition = savedPos;
                     exitPosition *= intendedPortal.Normal;
-                    float sqrDis = exitPosition.Length();
+                    float exitDistance = exitPosition.Length();
 
 
                     if ((e.X > 0 && intendedPortal.Normal.X > 0) || (e.X < 0 && intendedPortal.Normal.X < 0) || (e.Y < 0 && intendedPortal.Normal.Y > 0) || (e.Y > 0 && intendedPortal.Normal.Y < 0))
                     {
-                        if (objects[i].SavedLength < sqrDis)
+                        if (objects[i].SavedLength < exitDistance)
                         {
                             objects[i].objectGettingOutOfPortal = true;
                         }
@@ -671,8 +671,8 @@ namespace Cubicity
 
 
 
-                    objects[i].SavedLength = sqrDis;
-                    if (sqrDis > 60f)
+                    objects[i].SavedLength = exitDistance;
+                    if (exitDistance > 60f)
                     {
                         if (objects[i].objectGettingOutOfPortal)
                         {
