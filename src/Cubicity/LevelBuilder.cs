@@ -35,7 +35,7 @@ namespace Cubicity
         Texture2D world1ObstacleVerticalEnd;
 
         Texture2D world1ResettingObstacleMid;
-        Texture2D world1ResettingObstaceEdge;
+        Texture2D world1ResettingObstacleEdge;
         Texture2D world1ResettingObstacleCorner;
 
         Texture2D world2ReflectingObstacleMid;
@@ -75,7 +75,7 @@ namespace Cubicity
             world1ObstacleVerticalMid = aTexture.Load("Textures\\levels\\vert_mid");
 
             world1ResettingObstacleMid = aTexture.Load("Textures\\levels\\obstacles\\middle3");
-            world1ResettingObstaceEdge = aTexture.Load("Textures\\levels\\obstacles\\edge3");
+            world1ResettingObstacleEdge = aTexture.Load("Textures\\levels\\obstacles\\edge3");
             world1ResettingObstacleCorner = aTexture.Load("Textures\\levels\\obstacles\\corner3");
 
             world2ReflectingObstacleMid = aTexture.Load("Textures\\levels\\obstacles\\reflect s");
@@ -379,7 +379,7 @@ namespace Cubicity
                             }
                             else//top edge
                             {
-                                aTexture.Draw(world1ResettingObstaceEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, -MathHelper.PiOver2, 1, resettingLayer);
+                                aTexture.Draw(world1ResettingObstacleEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, -MathHelper.PiOver2, 1, resettingLayer);
                             }
                         }
                         else if (k == 0)//left collumn
@@ -390,7 +390,7 @@ namespace Cubicity
                             }
                             else//left edge
                             {
-                                aTexture.Draw(world1ResettingObstaceEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, 0, 1, resettingLayer);
+                                aTexture.Draw(world1ResettingObstacleEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, 0, 1, resettingLayer);
                             }
                         }
                         else if (k == resettingObstacles[i].ColumnNumber - 1)//right collumn
@@ -401,12 +401,12 @@ namespace Cubicity
                             }
                             else//right edge
                             {
-                                aTexture.Draw(world1ResettingObstaceEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, MathHelper.Pi, 1, resettingLayer);
+                                aTexture.Draw(world1ResettingObstacleEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, MathHelper.Pi, 1, resettingLayer);
                             }
                         }
                         else if (j == resettingObstacles[i].RowNumber - 1)//bottom edge
                         {
-                            aTexture.Draw(world1ResettingObstaceEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, MathHelper.PiOver2, 1, resettingLayer);
+                            aTexture.Draw(world1ResettingObstacleEdge, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].X, resettingObstacles[i].Positions[j * resettingObstacles[i].ColumnNumber + k].Y, Color.White, OriginStates.Middle, MathHelper.PiOver2, 1, resettingLayer);
                         }
                         else//middle
                         {
