@@ -64,8 +64,8 @@ namespace Cubicity
             PortalsManager portalsManager,
             ATexture aTexture)
         {
-            xOffset = (float)spriteBatch.GraphicsDevice.PresentationParameters.BackBufferWidth / targetResolution.X;
-            yOffset = (float)spriteBatch.GraphicsDevice.PresentationParameters.BackBufferHeight / targetResolution.Y;
+            xOffset = spriteBatch.GraphicsDevice.PresentationParameters.BackBufferWidth / targetResolution.X;
+            yOffset = spriteBatch.GraphicsDevice.PresentationParameters.BackBufferHeight / targetResolution.Y;
             //Load textures
             this.content = content;
             base.Load( "Textures\\magnet\\magnet");

@@ -129,7 +129,7 @@ namespace Cubicity
         public void Load(World world, int portalNumber)
         {
             this.Load("Textures\\portal" + (portalNumber + 1));
-            this.origin = new Vector2((float)(this.texture.Width / 2), (float)(this.texture.Height / 2));
+            this.origin = new Vector2(this.texture.Width / 2, this.texture.Height / 2);
             Vector2 vertices = new Vector2(0, ConvertUnits.ToSimUnits(this.texture.Height) / 2);
             this.physicsBody = BodyFactory.CreateEdge(world, -vertices, vertices);
             this.physicsBody.BodyType = BodyType.Dynamic;
