@@ -315,8 +315,7 @@ namespace Cubicity
 
         public void SetPositionKeepRotation(ref Vector2 position)
         {
-            Vector2 posit = position;
-            physicsBody.SetTransformIgnoreContacts(ref posit, physicsBody.Rotation);
+            physicsBody.SetTransformIgnoreContacts(ref position, physicsBody.Rotation);
         }
 
         public void OutOfPortal()
