@@ -64,19 +64,19 @@ namespace Cubicity
                 return;
             }
 
-            List<Magnet> tempMgnets = new List<Magnet>();
+            List<Magnet> tempMagnets = new List<Magnet>();
             for (int i = 0; i < directions.Count; i++)
             {
                 Magnet tempMagnet = new Magnet(spriteBatch);
                 tempMagnet.Load(spriteBatch, content, world, player, objectsManager, directions[i], magnetPositions[i], targetResolution, portalsManager, atexture);
-                tempMgnets.Add(tempMagnet);
+                tempMagnets.Add(tempMagnet);
             }
-            this.magnets.AddRange(tempMgnets);
+            this.magnets.AddRange(tempMagnets);
 
             MagnetOpener magnetOpener = new MagnetOpener();
             magnetOpener.Texture = this.magnetOpenerTex;
             magnetOpener.magnetOpenerColTex = magnetOpenerColTex;
-            magnetOpener.Initialize(openerPosition, world, atexture, tempMgnets);
+            magnetOpener.Initialize(openerPosition, world, atexture, tempMagnets);
             magnetsOpeners.Add(magnetOpener);
         }
 
