@@ -136,10 +136,10 @@ namespace Cubicity {
                     Portal inPortal = portals[portalIndex];
 					Portal outPortal = portals[p];
 					Vector2 contactPoint = ConvertUnits.ToDisplayUnits(pole.ContactPoint);
-					Vector2 fromCenterVectorToCollidingPoit = inPortal.Position - contactPoint;
+					Vector2 fromCenterVectorToCollidingPoint = inPortal.Position - contactPoint;
 					Vector2 cVector;
 					float rotation = outPortal.rotation - inPortal.rotation;
-					cVector = RotationClass.RotateVector(fromCenterVectorToCollidingPoit, rotation);
+					cVector = RotationClass.RotateVector(fromCenterVectorToCollidingPoint, rotation);
 					if (outPortal.PortalDirection == PortalDirection.Up || outPortal.PortalDirection == PortalDirection.Down) {
                         ADebug.AddString(cVector.X + " old x depth");
 						cVector.X = MathHelper.Clamp(cVector.X, -portals[0].Height / 2 + 70, portals[1].Height / 2 - 70);
