@@ -77,10 +77,9 @@ namespace Cubicity
             vector.Normalize();
             vector.X = vector.X * (-1);
             Vector2 offset = vector * offsetPer;
-            Vector2 MaxOffsetPosition = newPosition;
             Vector2 pos = target + offset;
 
-            Position = MaxOffsetPosition + offset;
+            Position = newPosition + offset;
 
             Vector2 direction = Position - pos;
             direction.Normalize();
