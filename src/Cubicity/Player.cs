@@ -1018,7 +1018,7 @@ namespace Cubicity
 
                 if (GameState.Me.CurrentWorld == 1)
                 {
-                    if ((characterTexture.position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(speed * timeDelta * stickDir, 0)).X < minimumSpeed)
+                    if ((characterTexture.position + TwoPoleMagnetElectric.MagnetOffset + new Vector2(speed * timeDelta * stickDir, 0)).X < 70)
                     {
                         return;
                     }
