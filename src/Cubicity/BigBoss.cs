@@ -667,8 +667,8 @@ namespace Cubicity
 
             if (currentState != States.Entering)
             {
-                aTexture.Draw(healthBase, 1500, maximumHealth, healthBase.Width, healthBase.Height, null, Color.White, 0.99f);
-                aTexture.Draw(healthbars, 1500, maximumHealth, (int)(healthbars.Width * (health / maximumHealth)), healthbars.Height,
+                aTexture.Draw(healthBase, 1500, 75, healthBase.Width, healthBase.Height, null, Color.White, 0.99f);
+                aTexture.Draw(healthbars, 1500, 75, (int)(healthbars.Width * (health / maximumHealth)), healthbars.Height,
                     new Rectangle(0, 0, (int)(healthbars.Width * (health / maximumHealth)), healthbars.Height), Color.White, 1);
             }
 
