@@ -191,17 +191,17 @@ namespace Cubicity
                         Portal portalIn = portals[portalIndex];
                         Portal portalOut = portals[x];
 
-                        Microsoft.Xna.Framework.Vector2 c = ConvertUnits.ToDisplayUnits(rightPole.ContactPoint);
-                        Microsoft.Xna.Framework.Vector2 d = portalIn.Position - c;
-                        Microsoft.Xna.Framework.Vector2 e;
+                        Microsoft.Xna.Framework.Vector2 collidingPoint = ConvertUnits.ToDisplayUnits(rightPole.ContactPoint);
+                        Microsoft.Xna.Framework.Vector2 fromCenterVectorToCollidingPoint = portalIn.Position - collidingPoint;
+                        Microsoft.Xna.Framework.Vector2 cVector;
 
                         float rotation = portalOut.rotation - portalIn.rotation;
-                        e = RotationClass.RotateVector(d, rotation);
-                        Microsoft.Xna.Framework.Vector2 a = target - position;
-                        a.Normalize();
-                        a = RotationClass.RotateVector(a, rotation + (float)Math.PI);
-                        rightPortalPole.InitializePosition(portals[x].position + e, portals[x].position + e + a * 2000, 0, 0f);
-                        DrateDex.ADebug.AddString("right  " + e);
+                        cVector = RotationClass.RotateVector(fromCenterVectorToCollidingPoint, rotation);
+                        Microsoft.Xna.Framework.Vector2 direction = target - position;
+                        direction.Normalize();
+                        direction = RotationClass.RotateVector(direction, rotation + (float)Math.PI);
+                        rightPortalPole.InitializePosition(portals[x].position + cVector, portals[x].position + cVector + direction * 2000, 0, 0f);
+                        DrateDex.ADebug.AddString("right  " + cVector);
                         rightPortalPole.PortalIn = x;
                         rightPortalPole.InPortal = true;
                         rightPortalPole.RayCast();
@@ -232,17 +232,17 @@ namespace Cubicity
                     Portal portalIn = portals[portalIndex];
                     Portal portalOut = portals[x];
 
-                    Microsoft.Xna.Framework.Vector2 c = ConvertUnits.ToDisplayUnits(leftPole.ContactPoint);
-                    Microsoft.Xna.Framework.Vector2 d = portalIn.Position - c;
-                    Microsoft.Xna.Framework.Vector2 e;
+                    Microsoft.Xna.Framework.Vector2 collidingPoint = ConvertUnits.ToDisplayUnits(leftPole.ContactPoint);
+                    Microsoft.Xna.Framework.Vector2 fromCenterVectorToCollidingPoint = portalIn.Position - collidingPoint;
+                    Microsoft.Xna.Framework.Vector2 cVector;
 
                     float rotation = portalOut.rotation - portalIn.rotation;
-                    e = RotationClass.RotateVector(d, rotation);
-                    Microsoft.Xna.Framework.Vector2 a = target - position;
-                    a.Normalize();
-                    a = RotationClass.RotateVector(a, rotation + (float)Math.PI);
-                    leftPortalPole.InitializePosition(portals[x].position + e, portals[x].position + e + a * 2000, 0, 0f);
-                    DrateDex.ADebug.AddString("left " + e);
+                    cVector = RotationClass.RotateVector(fromCenterVectorToCollidingPoint, rotation);
+                    Microsoft.Xna.Framework.Vector2 direction = target - position;
+                    direction.Normalize();
+                    direction = RotationClass.RotateVector(direction, rotation + (float)Math.PI);
+                    leftPortalPole.InitializePosition(portals[x].position + cVector, portals[x].position + cVector + direction * 2000, 0, 0f);
+                    DrateDex.ADebug.AddString("left " + cVector);
                     leftPortalPole.PortalIn = x;
                     leftPortalPole.InPortal = true;
                     leftPortalPole.RayCast();
