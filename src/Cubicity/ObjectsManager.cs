@@ -652,7 +652,7 @@ namespace Cubicity
                     {
                         exitPosition.Y = MathHelper.Clamp(exitPosition.Y, -portals[0].Height / 2f, portals[1].Height / 2f);
                     }
-                    Vector2 e = exitPosition;
+                    Vector2 beforeNorm = exitPosition;
                     savedPos = intendedPortal.position + exitPosition;
 
                     objects[i].PortalPosition = savedPos;
@@ -660,7 +660,7 @@ namespace Cubicity
                     float exitDistance = exitPosition.Length();
 
 
-                    if ((e.X > 0 && intendedPortal.Normal.X > 0) || (e.X < 0 && intendedPortal.Normal.X < 0) || (e.Y < 0 && intendedPortal.Normal.Y > 0) || (e.Y > 0 && intendedPortal.Normal.Y < 0))
+                    if ((beforeNorm.X > 0 && intendedPortal.Normal.X > 0) || (beforeNorm.X < 0 && intendedPortal.Normal.X < 0) || (beforeNorm.Y < 0 && intendedPortal.Normal.Y > 0) || (beforeNorm.Y > 0 && intendedPortal.Normal.Y < 0))
                     {
                         if (objects[i].SavedLength < exitDistance)
                         {
